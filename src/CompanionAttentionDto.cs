@@ -40,6 +40,27 @@ namespace ZendaTec
         public LimitsOverviewDto Limits { get; set; }
     }
 
+    public sealed class MonitorStatsDto
+    {
+        [JsonPropertyName("total")]
+        public int Total { get; set; }
+
+        [JsonPropertyName("ok")]
+        public int Ok { get; set; }
+
+        [JsonPropertyName("warn")]
+        public int Warn { get; set; }
+
+        [JsonPropertyName("crit")]
+        public int Crit { get; set; }
+
+        [JsonPropertyName("unknown")]
+        public int Unknown { get; set; }
+
+        [JsonPropertyName("disabled")]
+        public int Disabled { get; set; }
+    }
+
     public sealed class AlertStatsDto
     {
         [JsonPropertyName("active")]
@@ -78,6 +99,78 @@ namespace ZendaTec
 
         [JsonPropertyName("buckets")]
         public List<LimitBucketDto> Buckets { get; set; } = new();
+
+        /// <summary>
+        /// Null counts as available; only an explicit false hides the limits.
+        /// </summary>
+        [JsonPropertyName("available")]
+        public bool? Available { get; set; }
+
+        [JsonPropertyName("checked_at")]
+        public string? CheckedAt { get; set; }
+
+        [JsonPropertyName("orgs")]
+        public List<LimitOrgUsageDto>? Orgs { get; set; }
+    }
+
+    /// <summary>
+    /// One quota line. Remaining is nullable, so a missing value is worked out from Used and Max.
+    /// </summary>
+    public sealed class LimitUsageDto
+    {
+        [JsonPropertyName("key")]
+        public string? Key { get; set; }
+
+        [JsonPropertyName("label")]
+        public string? Label { get; set; }
+
+        [JsonPropertyName("used")]
+        public int Used { get; set; }
+
+        [JsonPropertyName("max")]
+        public int Max { get; set; }
+
+        [JsonPropertyName("remaining")]
+        public int? Remaining { get; set; }
+
+        [JsonPropertyName("unlimited")]
+        public bool Unlimited { get; set; }
+
+        [JsonPropertyName("percent_used")]
+        public int PercentUsed { get; set; }
+
+        [JsonPropertyName("percent_left")]
+        public int PercentLeft { get; set; }
+    }
+
+    public sealed class LimitOrgUsageDto
+    {
+        [JsonPropertyName("org_id")]
+        public long OrgId { get; set; }
+
+        [JsonPropertyName("org_name")]
+        public string? OrgName { get; set; }
+
+        [JsonPropertyName("usage")]
+        public LimitOrgUsageCountsDto? Usage { get; set; }
+    }
+
+    /// <summary>
+    /// Plain counts, unlike the LimitUsageDto lines of the summary; null means not reported.
+    /// </summary>
+    public sealed class LimitOrgUsageCountsDto
+    {
+        [JsonPropertyName("monitors")]
+        public int? Monitors { get; set; }
+
+        [JsonPropertyName("agents")]
+        public int? Agents { get; set; }
+
+        [JsonPropertyName("users")]
+        public int? Users { get; set; }
+
+        [JsonPropertyName("child_orgs")]
+        public int? ChildOrgs { get; set; }
     }
 
     public sealed class LimitSummaryDto
@@ -133,6 +226,109 @@ namespace ZendaTec
 
         [JsonPropertyName("organisations")]
         public List<OrgDto> Organisations { get; set; } = new();
+
+        /// <summary>
+        /// These flags, and those in Capabilities, are null when not sent; PermissionPolicy then
+        /// falls back to the role.
+        /// </summary>
+        [JsonPropertyName("can_use_admin_scope_controls")]
+        public bool? CanUseAdminScopeControls { get; set; }
+
+        [JsonPropertyName("can_use_owner_scope_filter")]
+        public bool? CanUseOwnerScopeFilter { get; set; }
+
+        [JsonPropertyName("can_use_organisation_scope_filter")]
+        public bool? CanUseOrganisationScopeFilter { get; set; }
+
+        [JsonPropertyName("capabilities")]
+        public ScopeCapabilitiesDto? Capabilities { get; set; }
+    }
+
+    public sealed class ScopeCapabilitiesDto
+    {
+        [JsonPropertyName("admin_scope_controls")]
+        public bool? AdminScopeControls { get; set; }
+
+        [JsonPropertyName("owner_scope_filter")]
+        public bool? OwnerScopeFilter { get; set; }
+
+        [JsonPropertyName("organisation_scope_filter")]
+        public bool? OrganisationScopeFilter { get; set; }
+    }
+
+    /// <summary>
+    /// Answer of the overview call. A refused or failed call has Ok false and a Message or Error.
+    /// </summary>
+    public sealed class CompanionOverviewDto
+    {
+        [JsonPropertyName("ok")]
+        public bool Ok { get; set; }
+
+        [JsonPropertyName("message")]
+        public string? Message { get; set; }
+
+        [JsonPropertyName("error")]
+        public string? Error { get; set; }
+
+        [JsonPropertyName("user")]
+        public UserDto? User { get; set; }
+
+        [JsonPropertyName("scope")]
+        public ScopeDto? Scope { get; set; }
+
+        [JsonPropertyName("stats")]
+        public CompanionStatsDto? Stats { get; set; }
+
+        [JsonPropertyName("limits")]
+        public LimitsOverviewDto? Limits { get; set; }
+    }
+
+    /// <summary>
+    /// Answer of sign-in and of every action: Ok, and the service's message to show.
+    /// </summary>
+    public sealed class ApiResultDto
+    {
+        [JsonPropertyName("ok")]
+        public bool Ok { get; set; }
+
+        [JsonPropertyName("message")]
+        public string? Message { get; set; }
+
+        [JsonPropertyName("token")]
+        public string? Token { get; set; }
+
+        [JsonPropertyName("user")]
+        public UserDto? User { get; set; }
+    }
+
+    public sealed class FeedDto
+    {
+        [JsonPropertyName("events")]
+        public List<AlertEventDto> Events { get; set; } = new();
+
+        [JsonPropertyName("cursor")]
+        public string? Cursor { get; set; }
+    }
+
+    public sealed class TeamMessageDto
+    {
+        [JsonPropertyName("id")]
+        public long Id { get; set; }
+
+        [JsonPropertyName("subject")]
+        public string? Subject { get; set; }
+
+        [JsonPropertyName("body")]
+        public string? Body { get; set; }
+
+        [JsonPropertyName("sender_name")]
+        public string? SenderName { get; set; }
+
+        [JsonPropertyName("created_at")]
+        public string? CreatedAt { get; set; }
+
+        [JsonPropertyName("web_url")]
+        public string? WebUrl { get; set; }
     }
 
     /// <summary>

@@ -23,6 +23,15 @@ namespace ZendaTec
 
         [JsonPropertyName("locale")]
         public string? Locale { get; set; }
+
+        /// <summary>
+        /// Null when the service does not say where the organisation sits in the hierarchy.
+        /// </summary>
+        [JsonPropertyName("is_child_organisation")]
+        public bool? IsChildOrganisation { get; set; }
+
+        [JsonPropertyName("visible_parent_ids")]
+        public List<long>? VisibleParentIds { get; set; }
     }
 
     /// <summary>
@@ -171,176 +180,9 @@ namespace ZendaTec
     }
 
     /// <summary>
-    /// Agent record as read from JSON. The flat network fields repeat those in Network, and each
-    /// set may be filled independently.
+    /// The signed-in user as the service reports it.
     /// </summary>
-    public sealed class AgentDto
-    {
-        [JsonPropertyName("id")]
-        public long Id { get; set; }
-
-        [JsonPropertyName("org_id")]
-        public long? OrgId { get; set; }
-
-        [JsonPropertyName("organisation_name")]
-        public string? OrganisationName { get; set; }
-
-        [JsonPropertyName("user_id")]
-        public long? UserId { get; set; }
-
-        [JsonPropertyName("owner_name")]
-        public string? OwnerName { get; set; }
-
-        [JsonPropertyName("owner_email")]
-        public string? OwnerEmail { get; set; }
-
-        [JsonPropertyName("agent_token_id")]
-        public long? AgentTokenId { get; set; }
-
-        [JsonPropertyName("hostname")]
-        public string? Hostname { get; set; }
-
-        [JsonPropertyName("os")]
-        public string? Os { get; set; }
-
-        [JsonPropertyName("arch")]
-        public string? Arch { get; set; }
-
-        [JsonPropertyName("version")]
-        public string? Version { get; set; }
-
-        /// <summary>
-        /// Several address fields are read separately and none is derived from another here.
-        /// </summary>
-        [JsonPropertyName("ip_address")]
-        public string? IpAddress { get; set; }
-
-        [JsonPropertyName("last_ip")]
-        public string? LastIp { get; set; }
-
-        [JsonPropertyName("remote_ip")]
-        public string? RemoteIp { get; set; }
-
-        [JsonPropertyName("public_ip")]
-        public string? PublicIp { get; set; }
-
-        [JsonPropertyName("client_ip")]
-        public string? ClientIp { get; set; }
-
-        [JsonPropertyName("private_ip")]
-        public string? PrivateIp { get; set; }
-
-        [JsonPropertyName("primary_ipv4")]
-        public string? PrimaryIpv4 { get; set; }
-
-        [JsonPropertyName("seen_from_internet")]
-        public string? SeenFromInternet { get; set; }
-
-        [JsonPropertyName("first_ip")]
-        public string? FirstIp { get; set; }
-
-        [JsonPropertyName("first_cidr")]
-        public string? FirstCidr { get; set; }
-
-        [JsonPropertyName("first_gateway")]
-        public string? FirstGateway { get; set; }
-
-        [JsonPropertyName("first_interface")]
-        public string? FirstInterface { get; set; }
-
-        [JsonPropertyName("first_mac_address")]
-        public string? FirstMacAddress { get; set; }
-
-        [JsonPropertyName("interface_count")]
-        public int? InterfaceCount { get; set; }
-
-        [JsonPropertyName("network_observed_at")]
-        public string? NetworkObservedAt { get; set; }
-
-        [JsonPropertyName("network")]
-        public AgentNetworkDto? Network { get; set; }
-
-        [JsonPropertyName("last_seen_at")]
-        public string? LastSeenAt { get; set; }
-
-        [JsonPropertyName("created_at")]
-        public string? CreatedAt { get; set; }
-
-        [JsonPropertyName("state")]
-        public string? State { get; set; }
-
-        /// <summary>
-        /// Nullable, so an agent with no reported sighting stays null instead of 0.
-        /// </summary>
-        [JsonPropertyName("seconds_since_seen")]
-        public int? SecondsSinceSeen { get; set; }
-
-        /// <summary>
-        /// These counts read as 0 when their keys are absent.
-        /// </summary>
-        [JsonPropertyName("monitor_count")]
-        public int MonitorCount { get; set; }
-
-        [JsonPropertyName("critical_monitor_count")]
-        public int CriticalMonitorCount { get; set; }
-
-        [JsonPropertyName("warning_monitor_count")]
-        public int WarningMonitorCount { get; set; }
-
-        [JsonPropertyName("links")]
-        public LinksDto? Links { get; set; }
-    }
-
-    /// <summary>
-    /// Nested network block of an agent, holding the same fields as the flat ones on AgentDto.
-    /// </summary>
-    public sealed class AgentNetworkDto
-    {
-        [JsonPropertyName("primary_ipv4")]
-        public string? PrimaryIpv4 { get; set; }
-
-        [JsonPropertyName("seen_from_internet")]
-        public string? SeenFromInternet { get; set; }
-
-        [JsonPropertyName("first_ip")]
-        public string? FirstIp { get; set; }
-
-        [JsonPropertyName("first_cidr")]
-        public string? FirstCidr { get; set; }
-
-        [JsonPropertyName("first_gateway")]
-        public string? FirstGateway { get; set; }
-
-        [JsonPropertyName("first_interface")]
-        public string? FirstInterface { get; set; }
-
-        [JsonPropertyName("first_mac_address")]
-        public string? FirstMacAddress { get; set; }
-
-        [JsonPropertyName("interface_count")]
-        public int? InterfaceCount { get; set; }
-
-        [JsonPropertyName("observed_at")]
-        public string? ObservedAt { get; set; }
-    }
-
-    /// <summary>
-    /// Either path or full URL may be present. WebLinkHelper.BuildUrl accepts either one as its
-    /// candidate.
-    /// </summary>
-    public sealed class LinksDto
-    {
-        [JsonPropertyName("web_path")]
-        public string? WebPath { get; set; }
-
-        [JsonPropertyName("web_url")]
-        public string? WebUrl { get; set; }
-    }
-
-    /// <summary>
-    /// Alert rule record; only id, name and level are read.
-    /// </summary>
-    public sealed class RuleDto
+    public sealed class UserDto
     {
         [JsonPropertyName("id")]
         public long Id { get; set; }
@@ -348,7 +190,45 @@ namespace ZendaTec
         [JsonPropertyName("name")]
         public string? Name { get; set; }
 
-        [JsonPropertyName("level")]
-        public string? Level { get; set; }
+        [JsonPropertyName("email")]
+        public string? Email { get; set; }
+
+        [JsonPropertyName("role")]
+        public string? Role { get; set; }
+
+        [JsonPropertyName("is_superadmin")]
+        public bool IsSuperadmin { get; set; }
+
+        [JsonPropertyName("organisation_name")]
+        public string? OrganisationName { get; set; }
+    }
+
+    /// <summary>
+    /// One check result. Id is nullable so a result without an id stays distinct from id 0.
+    /// </summary>
+    public sealed class LatestResultDto
+    {
+        [JsonPropertyName("id")]
+        public long? Id { get; set; }
+
+        [JsonPropertyName("status")]
+        public string? Status { get; set; }
+
+        [JsonPropertyName("ran_at")]
+        public string? RanAt { get; set; }
+
+        [JsonPropertyName("message")]
+        public string? Message { get; set; }
+
+        [JsonPropertyName("output")]
+        public string? Output { get; set; }
+    }
+
+    public sealed class MonitorEventLogEntryDto
+    {
+    }
+
+    public sealed class AgentTelemetryDto
+    {
     }
 }
