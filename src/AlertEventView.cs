@@ -1,1 +1,138 @@
+using System.Globalization;
+
 namespace ZendaTec;
+
+/// <summary>
+/// One open alert or feed event. Localised texts are read in the getters, so a language change
+/// shows after the list's Items.Refresh().
+/// </summary>
+public sealed class AlertEventView
+{
+    public AlertEventView(AlertEventDto source, long? signedInUserId)
+    {
+        Source = source;
+        var ownerId = source.OwnerUserId ?? source.MonitorOwnerUserId ?? source.MonitorUserId ?? source.Monitor?.UserId;
+        IsOwnedBySignedInUser = signedInUserId is not null && ownerId == signedInUserId;
+        EventTime = DateTimeOffset.TryParse(RawTime, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed) ? parsed : null;
+    }
+
+    public AlertEventDto Source { get; }
+
+    public bool IsOwnedBySignedInUser { get; }
+
+    public DateTimeOffset? EventTime { get; }
+
+    public long IncidentId => Source.IncidentId != 0 ? Source.IncidentId : Source.Incident?.Id ?? 0;
+
+    public string Summary => WebLinkHelper.FirstNonEmpty(Source.Summary, Source.Message, Source.Monitor?.Name);
+
+    /// <summary>
+    /// From the event's severity, else the rule level, else the monitor status: CRITICAL, WARNING,
+    /// OK, another value in upper case, or UNKNOWN when none is given.
+    /// </summary>
+    public string Severity => WebLinkHelper.FirstNonEmpty(Source.Severity, Source.Rule?.Level, Source.Monitor?.Status).ToUpperInvariant() switch
+    {
+        "CRIT" or "CRITICAL" or "DOWN" => "CRITICAL",
+        "WARN" or "WARNING" => "WARNING",
+        "OK" or "UP" => "OK",
+        "" => "UNKNOWN",
+        var other => other
+    };
+
+    public bool IsCritical => Severity == "CRITICAL";
+
+    public bool IsWarning => Severity == "WARNING";
+
+    public string SeverityColour => Severity switch
+    {
+        "CRITICAL" => "#DC3545",
+        "WARNING" => "#FFC107",
+        "OK" => "#198754",
+        _ => "#6C757D"
+    };
+
+    /// <summary>
+    /// The flags sit both at the root (…Top) and in State/Incident; either one set is enough.
+    /// </summary>
+    public bool IsAcknowledged => Source.IsAcknowledgedTop || Source.State?.IsAcknowledged == true;
+
+    public bool IsSnoozed => Source.IsSilencedTop || Source.Incident?.IsSilenced == true;
+
+    /// <summary>
+    /// recovery, trigger or action (a team member's action such as acknowledge or note).
+    /// </summary>
+    public string Kind => Source.IsRecovery ? "recovery"
+        : Source.IsTrigger ? "trigger"
+        : !string.IsNullOrWhiteSpace(Source.Action) ? "action"
+        : "trigger";
+
+    public string MonitorName => !string.IsNullOrWhiteSpace(Source.Monitor?.Name) ? Source.Monitor.Name.Trim()
+        : Source.Monitor is { Id: > 0 } monitor ? L.F("Model_MonitorNumber", monitor.Id)
+        : "";
+
+    public string OwnerText => WebLinkHelper.FirstNonEmpty(
+        Source.OwnerName, Source.MonitorOwnerName, Source.Monitor?.OwnerName,
+        Source.OwnerEmail, Source.MonitorOwnerEmail, Source.Monitor?.OwnerEmail) is { Length: > 0 } owner ? owner : L.T("Model_UnknownOwner");
+
+    public string TimeText => TimeDisplay.FormatTimestamp(RawTime, "");
+
+    /// <summary>
+    /// "Acknowledged by …" and/or "Snoozed by …", taking each name from whichever source has it;
+    /// blank when neither applies.
+    /// </summary>
+    public string StateText
+    {
+        get
+        {
+            var parts = new List<string>();
+            if (IsAcknowledged)
+            {
+                parts.Add(L.F("Model_AcknowledgedBy", Who(Source.AcknowledgedByNameTop, Source.State?.AcknowledgedByName, Source.AcknowledgedByEmailTop, Source.State?.AcknowledgedByEmail)));
+            }
+
+            if (IsSnoozed)
+            {
+                parts.Add(L.F("Model_SnoozedBy", Who(
+                    Source.SnoozedByNameTop, Source.SilencedByNameTop, Source.Incident?.SnoozedByName, Source.Incident?.SilencedByName,
+                    Source.SnoozedByEmailTop, Source.SilencedByEmailTop, Source.Incident?.SnoozedByEmail, Source.Incident?.SilencedByEmail)));
+            }
+
+            return string.Join(" · ", parts);
+        }
+    }
+
+    /// <summary>
+    /// The activity feed's heading: what happened and, for a team action, who did it.
+    /// </summary>
+    public string Title
+    {
+        get
+        {
+            if (Kind == "recovery")
+            {
+                return L.T("Model_TitleRecovered");
+            }
+
+            if (Kind == "trigger")
+            {
+                return L.T("Model_TitleNeedsAttention");
+            }
+
+            var actor = Who(Source.ActionUserName, Source.ActionActorName, Source.ActionUserEmail, Source.ActionActorEmail);
+            var action = Source.Action.Trim().ToLowerInvariant();
+            var key = action.StartsWith("unack", StringComparison.Ordinal) ? "Model_TitleAcknowledgementRemoved"
+                : action.StartsWith("ack", StringComparison.Ordinal) ? "Model_TitleAcknowledged"
+                : action.StartsWith("snooze", StringComparison.Ordinal) || action.StartsWith("silence", StringComparison.Ordinal) ? "Model_TitleSnoozed"
+                : action.StartsWith("unsnooze", StringComparison.Ordinal) || action.StartsWith("unsilence", StringComparison.Ordinal) || action.StartsWith("resume", StringComparison.Ordinal) ? "Model_TitleResumed"
+                : action.StartsWith("note", StringComparison.Ordinal) ? "Model_TitleTeamNote"
+                : action.StartsWith("close", StringComparison.Ordinal) ? "Row_TitleClosed"
+                : "Model_TitleActivity";
+            return L.F(key, actor);
+        }
+    }
+
+    private string? RawTime => WebLinkHelper.FirstNonEmpty(Source.EventTime, Source.CreatedAt, Source.OpenedAt, Source.Incident?.OpenedAt);
+
+    private static string Who(params string?[] candidates)
+        => WebLinkHelper.FirstNonEmpty(candidates) is { Length: > 0 } who ? who : L.T("Model_UnknownUser");
+}
