@@ -307,6 +307,8 @@ public partial class MainWindow : Window
     internal TextBlock AboutVersionValueText;
     internal Border ScopeToast;
     internal TextBlock ScopeToastText;
+    internal FrameworkElement AccessibleContent;
+    internal UIElement QuotaSummaryBars;
 
     /// <summary>
     /// Builds the whole window in code. The sidebar is built before the main area, so controls
@@ -343,6 +345,7 @@ public partial class MainWindow : Window
         Grid.SetColumnSpan(ScopeToast, 2);
         root.Children.Add(ScopeToast);
 
+        AccessibleContent = root;
         Content = root;
     }
 
@@ -1042,13 +1045,15 @@ public partial class MainWindow : Window
         LimitChildOrgsText = NewText();
         LimitChildOrgsProgress = NewProgress();
         LimitChildOrgsLeftText = NewText();
-        var limitsCard = Card(Stack(
-            LimitsGraphTitle,
-            LimitsGraphSubtitle,
+        QuotaSummaryBars = Stack(
             LimitMonitorsText, LimitMonitorsProgress, LimitMonitorsLeftText,
             LimitAgentsText, LimitAgentsProgress, LimitAgentsLeftText,
             LimitUsersText, LimitUsersProgress, LimitUsersLeftText,
-            LimitChildOrgsText, LimitChildOrgsProgress, LimitChildOrgsLeftText));
+            LimitChildOrgsText, LimitChildOrgsProgress, LimitChildOrgsLeftText);
+        var limitsCard = Card(Stack(
+            LimitsGraphTitle,
+            LimitsGraphSubtitle,
+            QuotaSummaryBars));
 
         LimitUsageBreakdownTitleText = new TextBlock { FontWeight = FontWeights.SemiBold, TextWrapping = TextWrapping.Wrap };
         LimitUsageBreakdownScopeText = NewText();
