@@ -120,4 +120,23 @@ public class DataLayerTests
         Assert.Equal(utc.ToLocalTime().ToString("g", CultureInfo.CurrentCulture), TimeDisplay.FormatTimestamp("2026-03-01T12:30:00Z", "missing"));
         Assert.Equal(utc.ToLocalTime().ToString("g", CultureInfo.CurrentCulture), TimeDisplay.FormatTimestamp("2026-03-01T14:30:00+02:00", "missing"));
     }
+
+    [Fact]
+    public void ScopeRulesPickRowsAndOwners()
+    {
+        Assert.True(ScopeView.Matches(true, null, true, 5));
+        Assert.False(ScopeView.Matches(true, 5, false, 5));
+        Assert.True(ScopeView.Matches(false, 5, false, 5));
+        Assert.False(ScopeView.Matches(false, 5, true, null));
+        Assert.True(ScopeView.Matches(false, null, false, null));
+
+        Assert.Equal("id:7", ScopeView.OwnerKey(7, "Sam", "sam@x.test"));
+        Assert.Equal(ScopeView.OwnerKey(null, "Sam", " SAM@x.test"), ScopeView.OwnerKey(null, "Samuel", "sam@x.test "));
+        Assert.Equal("name:Sam", ScopeView.OwnerKey(null, " Sam ", " "));
+
+        var scope = new ScopeDto { Organisations = [new OrgDto { Id = 2, Name = "b" }, new OrgDto { Id = 1, Name = "A" }, new OrgDto { Id = 2, Name = "z" }, new OrgDto { Id = -1, Name = "x" }] };
+        Assert.Equal([1L, 2L], ScopeView.FilterOrganisations(scope).Select(org => org.Id));
+        Assert.Equal("Common_OrganisationAdmin", ScopeView.RoleKey(new UserDto { Role = "org_admin" }, null));
+        Assert.Equal("Common_Superadmin", ScopeView.RoleKey(new UserDto { Role = "user" }, new ScopeDto { IsSuperadmin = true }));
+    }
 }
