@@ -128,7 +128,7 @@ public partial class MainWindow
                 ShowActionStatus(null, ProgressColour);
             }
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (sessionAtStart?.IsCancellationRequested == true)
         {
         }
         catch (Exception ex)
@@ -336,7 +336,7 @@ public partial class MainWindow
             ok = result.Ok;
             outcome = ok ? done : L.F("Action_Failed", L.D(WebLinkHelper.FirstNonEmpty(result.Message, L.T("Common_UnknownError"))));
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (_sessionCts?.IsCancellationRequested != false)
         {
             return false;
         }
@@ -419,7 +419,7 @@ public partial class MainWindow
             MonitorDetailTitleText.Text = L.F("Runtime_MonitorDetailTitle", fresh.Name);
             MonitorDetailText.Text = AlertDetailText.MonitorDetail(fresh);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (sessionAtStart?.IsCancellationRequested == true)
         {
         }
         catch (Exception ex)

@@ -362,7 +362,7 @@ public partial class MainWindow
             _teamMessage = null;
             ShowTeamMessage();
         }
-        catch (Exception ex) when (ex is CompanionApiException or HttpRequestException or TaskCanceledException)
+        catch (Exception ex) when (IsServiceCallFailure(ex))
         {
             TeamMessageMetaText.Text = L.F("Team_CouldNotMarkRead", ex.Message);
         }

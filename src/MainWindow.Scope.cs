@@ -186,7 +186,7 @@ public partial class MainWindow
             SetScopeView(item.Tag as string ?? "all", null);
         }
 
-        if (!_api.IsSignedIn)
+        if (_sessionCts is null)
         {
             return;
         }
