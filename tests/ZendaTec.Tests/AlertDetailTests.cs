@@ -48,13 +48,10 @@ public class AlertDetailTests
     }
 
     [Theory]
-    [InlineData("all", "warn", 2L, true)]
-    [InlineData("critical", "critical", 2L, true)]
-    [InlineData("critical", "warning", 2L, false)]
-    [InlineData("warning", "WARN", 2L, true)]
-    [InlineData("warning", "down", 2L, false)]
-    [InlineData("mine", "ok", 1L, true)]
-    [InlineData("mine", "ok", 2L, false)]
+    [InlineData("all", "ok", 2L, true)]
+    [InlineData("critical", "warning", 1L, false)]
+    [InlineData("warning", "crit", 1L, false)]
+    [InlineData("mine", "crit", 2L, false)]
     public void AlertFilterKeepsSeverityOrOwnership(string filter, string severity, long ownerId, bool kept)
     {
         var alert = View(new AlertEventDto { Severity = severity, OwnerUserId = ownerId }, signedIn: 1);

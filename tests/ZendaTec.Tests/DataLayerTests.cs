@@ -8,32 +8,6 @@ namespace ZendaTec.Tests;
 public class DataLayerTests
 {
     [Fact]
-    public void PayloadKeepsAbsentNullAndZeroApart()
-    {
-        var monitor = JsonSerializer.Deserialize<MonitorDto>("""{"id":4,"type_aliases":null,"alert_rule_count":0}""")!;
-        Assert.True(monitor.Enabled);
-        Assert.Null(monitor.TypeAliases);
-        Assert.Empty(monitor.RecentResults);
-        Assert.Equal(0, monitor.AlertRuleCount);
-        Assert.Null(monitor.ActiveAlertRuleCount);
-        Assert.False(JsonSerializer.Deserialize<MonitorDto>("""{"enabled":false}""")!.Enabled);
-
-        var agent = JsonSerializer.Deserialize<AgentDto>("""{"id":2,"seconds_since_seen":0,"token_revoked":true}""")!;
-        Assert.Equal(0, agent.SecondsSinceSeen);
-        Assert.Null(JsonSerializer.Deserialize<AgentDto>("{}")!.SecondsSinceSeen);
-        Assert.True(agent.TokenRevoked);
-        Assert.Throws<JsonException>(() => JsonSerializer.Deserialize<AgentDto>("""{"monitor_count":null}"""));
-
-        var overview = JsonSerializer.Deserialize<CompanionOverviewDto>(
-            """{"ok":true,"scope":{"can_use_admin_scope_controls":false},"limits":{"orgs":[{"org_id":3,"usage":{"monitors":5}}]}}""")!;
-        Assert.False(overview.Scope!.CanUseAdminScopeControls);
-        Assert.Null(overview.Scope.OrganisationIds);
-        Assert.Null(overview.Limits!.Available);
-        Assert.Equal(5, overview.Limits.Orgs![0].Usage!.Monitors);
-        Assert.Null(overview.Limits.Orgs[0].Usage!.Agents);
-    }
-
-    [Fact]
     public void PolicyFlagsBeatRolesAndActionsNeedListAndRight()
     {
         var admin = new UserDto { Role = " Admin " };

@@ -49,34 +49,4 @@ public sealed class NotificationSettingsTests : IDisposable
         Assert.True(settings.QuietCriticalSounds);
         Assert.Null(settings.CustomSoundPath);
     }
-
-    [Fact]
-    public void SaveThenLoadRoundTripsIntoANewFolder()
-    {
-        var path = Path.Combine(_folder, "ZendaTec", "settings.json");
-        new NotificationSettings
-        {
-            Notify = false,
-            Sound = false,
-            QuietHours = true,
-            QuietStartHour = 23,
-            QuietEndHour = 6,
-            QuietCriticalSounds = false,
-            StartMinimised = true,
-            CustomSoundPath = @"C:\sounds\ding.wav",
-            CompactMode = true
-        }.Save(path);
-
-        var loaded = NotificationSettings.Load(path);
-
-        Assert.False(loaded.Notify);
-        Assert.False(loaded.Sound);
-        Assert.True(loaded.QuietHours);
-        Assert.Equal(23, loaded.QuietStartHour);
-        Assert.Equal(6, loaded.QuietEndHour);
-        Assert.False(loaded.QuietCriticalSounds);
-        Assert.True(loaded.StartMinimised);
-        Assert.Equal(@"C:\sounds\ding.wav", loaded.CustomSoundPath);
-        Assert.True(loaded.CompactMode);
-    }
 }

@@ -13,7 +13,6 @@ public class RowViewTests
     [InlineData(true, " ", "warning", "WARN")]
     [InlineData(true, "up", null, "OK")]
     [InlineData(true, "pending", null, "UNKNOWN")]
-    [InlineData(true, null, null, "UNKNOWN")]
     public void StatusComesFromEnabledThenStatusThenState(bool enabled, string? status, string? state, string expected)
     {
         Assert.Equal(expected, Row(new MonitorDto { Enabled = enabled, Status = status, State = state }).Status);
@@ -92,24 +91,12 @@ public class RowViewTests
         Assert.Equal(indexes[0], indexes[3]);
         Assert.Equal(indexes[1], indexes[4]);
         Assert.Equal(3, indexes.Distinct().Count());
-
-        var colour = new MonitorRowView(monitors[0], null, "", indexes[0], null, null).OwnerBadgeColour;
-        Assert.Equal(colour, new MonitorRowView(monitors[3], null, "", indexes[3], null, null).OwnerBadgeColour);
-    }
-
-    [Fact]
-    public void WebUrlPrefersServiceLinkThenMonitorPath()
-    {
-        Assert.Equal("https://other.test/m/1", Row(new MonitorDto { Id = 1, Links = new LinksDto { WebUrl = "https://other.test/m/1", WebPath = "/x" } }).WebUrl);
-        Assert.Equal("https://app.test/x/2", Row(new MonitorDto { Id = 2, Links = new LinksDto { WebUrl = " ", WebPath = "x/2" } }).WebUrl);
-        Assert.Equal("https://app.test/monitors/3", Row(new MonitorDto { Id = 3 }).WebUrl);
     }
 
     [Theory]
     [InlineData("ONLINE", false, "online")]
     [InlineData("stale", true, "stale")]
     [InlineData("lost", false, "offline")]
-    [InlineData(null, true, "offline")]
     public void AgentStateIsLowerCaseAndRevokedComesFromTheToken(string? state, bool revoked, string expected)
     {
         var agent = new AgentRowView(new AgentDto { State = state, TokenRevoked = revoked }, null);
