@@ -98,10 +98,10 @@ public static class AlertDetailText
     }
 
     /// <summary>
-    /// The technical details: incident, rule, message, acknowledgement, snooze and what the
-    /// signed-in user may do.
+    /// The technical details: incident, rule, message, acknowledgement, snooze, what the
+    /// signed-in user may do and the incident's web address.
     /// </summary>
-    public static string Technical(AlertEventView alert)
+    public static string Technical(AlertEventView alert, string webAppBaseUrl)
     {
         var source = alert.Source;
         var state = source.State;
@@ -131,7 +131,8 @@ public static class AlertDetailText
         lines.Add(Line("Detail_AvailableActions", string.Join(", ", state?.AvailableActions ?? new List<string>())));
         lines.Add(Line("Detail_CanControl", L.T(state?.CanControl == true ? "Common_Yes" : "Common_No")));
         lines.Add(Line("Detail_CanNote", L.T(state?.CanNote == true ? "Common_Yes" : "Common_No")));
-        lines.Add(Line("Detail_Links", WebLinkHelper.FirstNonEmpty(source.AbsoluteWebUrl, source.DetailUrl)));
+        var link = WebLinkHelper.FirstNonEmpty(source.AbsoluteWebUrl, source.DetailUrl);
+        lines.Add(Line("Detail_Links", link.Length == 0 ? "" : WebLinkHelper.BuildUrl(webAppBaseUrl, link, "")));
         return string.Join(Environment.NewLine, lines);
     }
 

@@ -27,17 +27,36 @@ public sealed class AlertEventView
     public string Summary => WebLinkHelper.FirstNonEmpty(Source.Summary, Source.Message, Source.Monitor?.Name);
 
     /// <summary>
-    /// From the event's severity, else the rule level, else the monitor status: CRITICAL, WARNING,
-    /// OK, another value in upper case, or UNKNOWN when none is given.
+    /// The same severity as the incident sound and tray notice; UNKNOWN when none is given.
     /// </summary>
-    public string Severity => WebLinkHelper.FirstNonEmpty(Source.Severity, Source.Rule?.Level, Source.Monitor?.Status).ToUpperInvariant() switch
+    public string Severity => SeverityOf(Source, "UNKNOWN");
+
+    /// <summary>
+    /// From the event's severity, else the rule level, the monitor status, the latest result or
+    /// the event status, normalised; blank gives the fallback.
+    /// </summary>
+    public static string SeverityOf(AlertEventDto alert, string fallback)
+        => NormalizeAlertText(alert.Severity ?? alert.Rule?.Level ?? alert.Monitor?.Status ?? alert.LatestResult?.Status ?? alert.Status, fallback);
+
+    /// <summary>
+    /// Trimmed and upper-cased, with CRIT and WARN spelt out (so a fingerprint starts "CRITICAL|");
+    /// blank gives the fallback.
+    /// </summary>
+    public static string NormalizeAlertText(string? value, string fallback)
     {
-        "CRIT" or "CRITICAL" or "DOWN" => "CRITICAL",
-        "WARN" or "WARNING" => "WARNING",
-        "OK" or "UP" => "OK",
-        "" => "UNKNOWN",
-        var other => other
-    };
+        if (string.IsNullOrWhiteSpace(value))
+        {
+            return fallback;
+        }
+
+        var text = value.Trim().ToUpperInvariant();
+        return text switch
+        {
+            "CRIT" => "CRITICAL",
+            "WARN" => "WARNING",
+            _ => text
+        };
+    }
 
     public bool IsCritical => Severity == "CRITICAL";
 

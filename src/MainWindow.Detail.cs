@@ -27,6 +27,8 @@ public partial class MainWindow
 
     private int _detailRequestId;
     private int _monitorDetailRequestId;
+    // The newly selected incident whose detail is loading, 0 when none.
+    private long _loadingIncidentId;
 
     /// <summary>
     /// The detail last fetched for the selected incident, so the copied summary has its note and
@@ -41,6 +43,7 @@ public partial class MainWindow
             && AlertMatchesScope(alert)
             && AlertDetailText.MatchesAlertFilter(alert, SelectedTag(ActiveAlertFilterBox) as string ?? "all");
         CollectionViewSource.GetDefaultView(_feed).Filter = item => item is AlertEventView feedEvent
+            && AlertMatchesScope(feedEvent)
             && AlertDetailText.MatchesActivityFilter(feedEvent, SelectedTag(ActivityFilterBox) as string ?? "all",
                 SelectedTag(EventHistoryFilterBox) as TimeSpan?, DateTimeOffset.Now);
         SnoozeMinutesBox.SelectedIndex = 1;
@@ -79,12 +82,13 @@ public partial class MainWindow
         var feedView = CollectionViewSource.GetDefaultView(_feed);
         feedView.Refresh();
         var eventsShown = feedView.Cast<object>().Count();
-        ActivityFilterStatusText.Text = eventsShown == _feed.Count
-            ? L.F("Runtime_ShowingAllActivity", _feed.Count)
-            : L.F("Runtime_ShowingActivitySubset", eventsShown, _feed.Count);
+        var eventsTotal = _feed.Count(AlertMatchesScope);
+        ActivityFilterStatusText.Text = eventsShown == eventsTotal
+            ? L.F(mine ? "Runtime_ShowingAllMyActivity" : "Runtime_ShowingAllActivity", eventsTotal)
+            : L.F(mine ? "Runtime_ShowingMyActivitySubset" : "Runtime_ShowingActivitySubset", eventsShown, eventsTotal);
         ActivityEmptyPanel.Visibility = eventsShown == 0 ? Visibility.Visible : Visibility.Collapsed;
         ActivityEmptyTitleText.Text = L.T("Runtime_NoActivityInView");
-        ActivityEmptyDetailText.Text = L.T(_feed.Count == 0 ? "Runtime_NoActivityDetail" : "Detail_TryAnotherFilter");
+        ActivityEmptyDetailText.Text = L.T(eventsTotal == 0 ? "Runtime_NoActivityDetail" : "Detail_TryAnotherFilter");
     }
 
     /// <summary>
@@ -93,14 +97,20 @@ public partial class MainWindow
     /// </summary>
     private async Task LoadDetailForSelectedAsync(AlertEventView? selection)
     {
-        var request = ++_detailRequestId;
-        var sessionAtStart = _sessionCts;
         var newIncident = selection is not null && selection.IncidentId != _selectedEvent?.IncidentId;
         if (selection is not null)
         {
             _selectedEvent = selection;
         }
 
+        // A reload while the newly selected alert loads would drop that answer, and its status.
+        if (!newIncident && _selectedEvent is not null && _selectedEvent.IncidentId == _loadingIncidentId)
+        {
+            return;
+        }
+
+        var request = ++_detailRequestId;
+        var sessionAtStart = _sessionCts;
         if (_selectedEvent is not { } selected)
         {
             ShowDetailHint();
@@ -109,8 +119,11 @@ public partial class MainWindow
 
         if (newIncident)
         {
+            _loadingIncidentId = selected.IncidentId;
             _shownDetail = null;
             NoteBox.Text = "";
+            // The previous alert's actions must not act on this one before the policy has judged it.
+            AckButton.IsEnabled = SnoozeButton.IsEnabled = SnoozeMinutesBox.IsEnabled = CloseButton.IsEnabled = false;
             ShowActionStatus(L.T("Action_LoadingLive"), ProgressColour);
         }
 
@@ -146,6 +159,13 @@ public partial class MainWindow
             ShowActionStatus(L.F("Runtime_LiveStateLoadFailed", ex.Message), FailureColour);
             Log("Alert detail failed: " + ex.Message);
         }
+        finally
+        {
+            if (request == _detailRequestId)
+            {
+                _loadingIncidentId = 0;
+            }
+        }
     }
 
     private void ShowAlertDetail(AlertEventView detail)
@@ -177,7 +197,7 @@ public partial class MainWindow
         LatestTeamActionMetaText.Text = TimeDisplay.FormatTimestamp(note?.CreatedAt, "");
         LatestTeamActionNoteText.Text = note?.Note?.Trim() ?? "";
 
-        DetailBox.Text = AlertDetailText.Technical(detail);
+        DetailBox.Text = AlertDetailText.Technical(detail, _webAppBaseUrl);
         MonitorEvidenceBox.Text = AlertDetailText.Evidence(source.Monitor);
         CheckOutputBox.Text = AlertDetailText.CheckOutput(source);
 
@@ -241,6 +261,8 @@ public partial class MainWindow
         {
             if (FeedList.SelectedItem is AlertEventView feedEvent)
             {
+                // Cleared, so that a click on the same event opens it again.
+                FeedList.SelectedItem = null;
                 await SelectIncidentAsync(feedEvent);
             }
 

@@ -92,8 +92,8 @@ public partial class MainWindow
         var selected = QuietCriticalBox.SelectedIndex;
         QuietCriticalBox.ItemsSource = new[]
         {
-            new NotificationSoundOption("0", L.T("Prefs_QuietCriticalSound")),
-            new NotificationSoundOption("1", L.T("Prefs_QuietSilenceAll"))
+            new NotificationSoundOption("0", L.T("Notification_QuietCriticalSound")),
+            new NotificationSoundOption("1", L.T("Notification_QuietSilenceAll"))
         };
         QuietCriticalBox.SelectedIndex = selected;
         _loadingPreferences = wasLoading;
@@ -193,7 +193,7 @@ public partial class MainWindow
         QuietHoursPanel.IsEnabled = _settings.QuietHours;
         var quiet = _settings.QuietHours && _settings.QuietStartHour != _settings.QuietEndHour
             ? L.F("Notification_QuietRange", $"{_settings.QuietStartHour:00}:00", $"{_settings.QuietEndHour:00}:00",
-                L.T(_settings.QuietCriticalSounds ? "Prefs_QuietCriticalSound" : "Prefs_QuietSilenceAll"))
+                L.T(_settings.QuietCriticalSounds ? "Notification_QuietCriticalSound" : "Notification_QuietSilenceAll"))
             : L.T("Common_No");
         NotificationPolicyText.Text = L.F("Notification_Policy", YesNo(_settings.Notify), YesNo(_settings.Sound), quiet);
     }
@@ -272,7 +272,7 @@ public partial class MainWindow
             _lastUpdate = await _api.AppUpdateAsync(CurrentVersion, ct);
             _updateError = null;
         }
-        catch (Exception ex) when (ex is CompanionApiException or HttpRequestException or TaskCanceledException && !ct.IsCancellationRequested)
+        catch (Exception ex) when (IsServiceCallFailure(ex) && !ct.IsCancellationRequested)
         {
             _lastUpdate = null;
             _updateError = ex.Message;
@@ -285,7 +285,7 @@ public partial class MainWindow
     {
         var update = _lastUpdate;
         UpdateStatusText.Text = update is null
-            ? _updateError is null ? "" : L.F("Prefs_UpdateCheckFailed", _updateError)
+            ? _updateError is null ? "" : L.F("Update_CheckFailed", _updateError)
             : update.IsUpdateRequired
                 ? L.F("Update_RequiredStatus", update.LatestVersion,
                     WebLinkHelper.FirstNonEmpty(update.RequiredMessage, L.T("Update_NoLongerSupported")))
@@ -390,7 +390,6 @@ public partial class MainWindow
 
     private void OpenOrgLogsButton_Click(object sender, RoutedEventArgs e) => OpenWebPage("/logs");
 
-    // The code names no address for the maker's site, so this opens the web base's root page.
     private void FooterWillowLink_Click(object sender, RoutedEventArgs e) => OpenWebPage("/");
 
     private void CompactModeCheck_Changed(object sender, RoutedEventArgs e)

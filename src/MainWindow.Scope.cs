@@ -132,7 +132,7 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Refills the view box (my items, everything, then one entry per organisation) and selects the
+    /// Fills the view box (my items, everything, then one entry per organisation) and selects the
     /// current view. A chosen organisation that is no longer offered falls back to everything.
     /// </summary>
     private void FillScopeViewFilterBox()
@@ -146,12 +146,17 @@ public partial class MainWindow
         _updatingScopeControls = true;
         try
         {
-            ScopeViewFilterBox.Items.Clear();
-            ScopeViewFilterBox.Items.Add(new ComboBoxItem { Content = L.T("Scope_ViewMine"), Tag = "mine" });
-            ScopeViewFilterBox.Items.Add(new ComboBoxItem { Content = L.T("Scope_ViewAll"), Tag = "all" });
-            foreach (var org in _scopeFilterOrganisations)
+            // The items are rebuilt only when the options or their texts changed, so a poll does not
+            // close an open list.
+            var entries = new List<(object Tag, string Text)> { ("mine", L.T("Scope_ViewMine")), ("all", L.T("Scope_ViewAll")) };
+            entries.AddRange(_scopeFilterOrganisations.Select(org => ((object)org.Id, L.F("Tpl_Organisation", OrganisationName(org)))));
+            if (!ScopeViewFilterBox.Items.Cast<ComboBoxItem>().Select(item => (item.Tag, item.Content as string ?? "")).SequenceEqual(entries))
             {
-                ScopeViewFilterBox.Items.Add(new ComboBoxItem { Content = L.F("Tpl_Organisation", OrganisationName(org)), Tag = org.Id });
+                ScopeViewFilterBox.Items.Clear();
+                foreach (var entry in entries)
+                {
+                    ScopeViewFilterBox.Items.Add(new ComboBoxItem { Content = entry.Text, Tag = entry.Tag });
+                }
             }
 
             ScopeViewFilterBox.SelectedItem = ScopeViewFilterBox.Items.Cast<ComboBoxItem>().FirstOrDefault(item =>
@@ -186,6 +191,8 @@ public partial class MainWindow
             SetScopeView(item.Tag as string ?? "all", null);
         }
 
+        // Incidents that the old view left out are not new.
+        ResetSoundBaselines();
         if (_sessionCts is null)
         {
             return;
@@ -230,7 +237,7 @@ public partial class MainWindow
         MonitorOwnerFilterHintText.Text = monitors.Key is null ? L.T("Scope_OwnerFilterHint") : L.F("Runtime_ShowingMonitorsForOwner", monitors.Owner);
         ClearMonitorOwnerFilterButton.IsEnabled = monitors.Key is not null;
         MonitorsEmptyPanel.Visibility = monitors.Shown == 0 ? Visibility.Visible : Visibility.Collapsed;
-        MonitorsEmptyTitleText.Text = L.T("Scope_MonitorsEmptyTitle");
+        MonitorsEmptyTitleText.Text = L.T("Dyn_098");
         MonitorsEmptyDetailText.Text = L.T("Scope_MonitorsEmptyDetail");
         MonitorsEmptyScopeText.Text = scopeText;
 
@@ -241,7 +248,7 @@ public partial class MainWindow
         AgentOwnerFilterHintText.Text = agents.Key is null ? L.T("Scope_OwnerFilterHint") : L.F("Runtime_ShowingAgentsForOwner", agents.Owner);
         ClearAgentOwnerFilterButton.IsEnabled = agents.Key is not null;
         AgentsEmptyPanel.Visibility = agents.Shown == 0 ? Visibility.Visible : Visibility.Collapsed;
-        AgentsEmptyTitleText.Text = L.T("Scope_AgentsEmptyTitle");
+        AgentsEmptyTitleText.Text = L.T("Dyn_099");
         AgentsEmptyDetailText.Text = L.T("Scope_AgentsEmptyDetail");
         AgentsEmptyScopeText.Text = scopeText;
     }

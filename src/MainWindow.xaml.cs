@@ -452,6 +452,8 @@ public partial class MainWindow
             }
 
             UpdateCompanionSummaryFromLocalLists(activeCount, monitorStats, agentStats, limits);
+            var refreshedAt = TimeDisplay.NowClock();
+            SetCodeText(HeaderRefreshText, () => L.F("Window_LastRefresh", refreshedAt));
 
             if (_selectedEvent is not null)
             {

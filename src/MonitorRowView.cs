@@ -19,8 +19,7 @@ public sealed class MonitorRowView
         Agent = agent;
         Status = NormaliseStatus(source);
         IsOwnedBySignedInUser = signedInUserId is not null && source.UserId == signedInUserId;
-        // No leading slash: on Linux Uri.TryCreate reads "/monitors/1" as an absolute file path, and
-        // BuildUrl adds the slash itself.
+        // No leading slash: BuildUrl adds the slash itself.
         WebUrl = WebLinkHelper.BuildUrl(webAppBaseUrl, WebLinkHelper.FirstNonEmpty(source.Links?.WebUrl, source.Links?.WebPath), $"monitors/{source.Id}");
         OwnerBadgeColour = OwnerBadgePalette[((ownerBadgePaletteIndex % OwnerBadgePalette.Length) + OwnerBadgePalette.Length) % OwnerBadgePalette.Length];
     }
