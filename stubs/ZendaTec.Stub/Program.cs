@@ -1,6 +1,6 @@
-// The stand-in for the monitoring service, not the real one: it answers the companion API that
-// shared/DESIGN.md describes ("The service contract") under /api/companion, from seed.json beside
-// it, and keeps its state in memory. Start it with
+// A stand-in for the monitoring service, not the real one: it answers the companion's API under
+// /api/companion with what seed.json beside it holds, keeping its state in memory, so a restart
+// starts afresh. Start it with
 //   dotnet run --project stubs/ZendaTec.Stub -- --urls http://127.0.0.1:5080
 using Microsoft.AspNetCore.Mvc;
 
@@ -26,6 +26,7 @@ public static class StandIn
         {
             lock (service)
             {
+                service.OpenArrivedIncidents();
                 return service.SignedIn(context.Request) is { } user
                     ? answer(user)
                     : Service.Fail(401, "Sign in first: the session token is missing or has ended.");

@@ -19,12 +19,16 @@ internal sealed class Service
     private readonly Dictionary<string, User> _sessions = [];
     private readonly HashSet<(long User, long Message)> _read = [];
     private readonly List<FeedEvent> _events = [];
+    private readonly List<Incident> _arriving;
 
     public Service(string seedPath)
     {
         var node = JsonNode.Parse(File.ReadAllText(seedPath))!;
-        Relativise(node, Now);
+        var start = Now;
+        Relativise(node, start);
         _seed = node.Deserialize<Seed>(new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower })!;
+        _arriving = _seed.Incidents.Where(i => i.OpenedAt > start).ToList();
+        _seed.Incidents.RemoveAll(_arriving.Contains);
         var seeded = _seed.Incidents.Select(i => (At: i.OpenedAt, Kind: "trigger", Incident: i))
             .Concat(_seed.Incidents.Where(i => i.ClosedAt is not null).Select(i => (At: i.ClosedAt!.Value, Kind: "recovery", Incident: i)));
         foreach (var (at, kind, incident) in seeded.OrderBy(e => e.At))
@@ -56,6 +60,25 @@ internal sealed class Service
     }
 
     public User? SignedIn(HttpRequest request) => _sessions.GetValueOrDefault(Token(request));
+
+    /// <summary>
+    /// A seed incident opened after the start does not exist until then; once its time has come,
+    /// it joins the others, its monitor takes on its monitor_changes and the feed gets its trigger.
+    /// </summary>
+    public void OpenArrivedIncidents()
+    {
+        foreach (var incident in _arriving.Where(i => i.OpenedAt <= Now).ToList())
+        {
+            _arriving.Remove(incident);
+            _seed.Incidents.Add(incident);
+            foreach (var (key, value) in incident.MonitorChanges ?? [])
+            {
+                MonitorOf(incident)[key] = value?.DeepClone();
+            }
+
+            _events.Add(new FeedEvent(_events.Count + 1, "trigger", incident, incident.OpenedAt));
+        }
+    }
 
     public IResult Logout(HttpRequest request)
     {
@@ -199,7 +222,7 @@ internal sealed class Service
     public IResult TeamMessage(User user) => Json(Messages(user)
         .Where(m => !_read.Contains((user.Id, m.Id)))
         .OrderByDescending(m => m.CreatedAt)
-        .Select(m => new { id = m.Id, subject = m.Subject, body = m.Body, sender_name = m.SenderName, created_at = Iso(m.CreatedAt) })
+        .Select(m => new { id = m.Id, subject = m.Subject, body = m.Body, sender_name = m.SenderName, created_at = Iso(m.CreatedAt), web_url = m.WebUrl })
         .FirstOrDefault());
 
     public IResult MarkRead(User user, long id)
@@ -235,7 +258,8 @@ internal sealed class Service
         => request.Headers.Authorization.ToString() is var header && header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? header[7..].Trim() : "";
 
     /// <summary>
-    /// Turns each seed key "x_minutes_ago": n into "x": the time n minutes before the start.
+    /// Turns each seed key "x_minutes_ago": n into "x": the time n minutes before the start (after
+    /// it when n is negative).
     /// </summary>
     private static void Relativise(JsonNode? node, DateTimeOffset start)
     {
@@ -501,6 +525,7 @@ internal sealed class Service
             status = open ? "open" : "closed",
             opened_at = Iso(incident.OpenedAt),
             closed_at = Iso(incident.ClosedAt),
+            event_time = Iso(incident.EventTime),
             trigger_count = incident.TriggerCount,
             owner_user_id = owner.Id,
             owner_name = owner.Name,
@@ -583,7 +608,8 @@ internal sealed record User(long Id, string Name, string Email, string Password,
 }
 
 /// <summary>
-/// An incident as seeded; the fields hold what the team did to it since.
+/// An incident as seeded, EventTime being its last trigger; the fields hold what the team did to it
+/// since.
 /// </summary>
 internal sealed class Incident
 {
@@ -594,7 +620,9 @@ internal sealed class Incident
     public JsonObject? Rule { get; set; }
     public DateTimeOffset OpenedAt { get; set; }
     public DateTimeOffset? ClosedAt { get; set; }
+    public DateTimeOffset EventTime { get; set; }
     public int TriggerCount { get; set; }
+    public JsonObject? MonitorChanges { get; set; }
     public (DateTimeOffset At, User By, string? Note)? Acknowledged;
     public (DateTimeOffset At, User By, DateTimeOffset Until)? Snoozed;
     public (DateTimeOffset At, User By, string Text)? Note;
@@ -603,6 +631,6 @@ internal sealed class Incident
 
 internal sealed record Plan(long RootOrgId, string Label, string Status, Dictionary<string, int?> Max);
 
-internal sealed record TeamMessage(long Id, long OrgId, string Subject, string Body, string SenderName, DateTimeOffset CreatedAt);
+internal sealed record TeamMessage(long Id, long OrgId, string Subject, string Body, string SenderName, DateTimeOffset CreatedAt, string? WebUrl);
 
 internal sealed record FeedEvent(long Id, string Kind, Incident Incident, DateTimeOffset At, User? By = null, string? Note = null);
