@@ -123,10 +123,13 @@ public class RowViewTests
         var fromRule = new AlertEventView(new AlertEventDto { Rule = new RuleDto { Level = "crit" }, Monitor = new MonitorDto { Status = "OK" }, IsTrigger = true }, null);
         var fromMonitor = new AlertEventView(new AlertEventDto { Monitor = new MonitorDto { Status = "warn" }, Action = "acknowledge", CreatedAt = "2024-05-01T10:00:00Z" }, null);
         var recovery = new AlertEventView(new AlertEventDto { Severity = "info", IsRecovery = true, Action = "close" }, null);
+        // The sound's chain goes on to the latest result, so the list's colour agrees with the tray notice.
+        var fromResult = new AlertEventView(new AlertEventDto { LatestResult = new LatestResultDto { Status = "crit" }, Status = "open" }, null);
 
         Assert.Equal(("CRITICAL", "trigger", true), (fromRule.Severity, fromRule.Kind, fromRule.IsCritical));
         Assert.Equal(("WARNING", "action", true), (fromMonitor.Severity, fromMonitor.Kind, fromMonitor.IsWarning));
         Assert.Equal(("INFO", "recovery"), (recovery.Severity, recovery.Kind));
+        Assert.Equal("CRITICAL", fromResult.Severity);
         Assert.Equal(new DateTimeOffset(2024, 5, 1, 10, 0, 0, TimeSpan.Zero), fromMonitor.EventTime);
         Assert.Null(fromRule.EventTime);
     }
