@@ -48,7 +48,7 @@ public sealed class AgentRowView
         string.IsNullOrWhiteSpace(Source.LastSeenAt) ? null : L.F("Model_LastSeenAt", TimeDisplay.FormatTimestamp(Source.LastSeenAt, ""))
     }.Where(part => !string.IsNullOrEmpty(part)));
 
-    public string OwnerText => WebLinkHelper.FirstNonEmpty(Source.OwnerName, Source.OwnerEmail) is { Length: > 0 } owner ? owner : L.T("Model_UnknownOwner");
+    public string OwnerText => LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(Source.OwnerName, Source.OwnerEmail), "Model_UnknownOwner");
 
     public string StateColour => IsRevoked ? "#6C757D" : State switch
     {

@@ -60,7 +60,7 @@ public static class AlertDetailText
     public static string[] Chips(AlertEventView alert)
     {
         var source = alert.Source;
-        var acknowledgedAt = WebLinkHelper.FirstNonEmpty(source.AcknowledgedAtTop, source.State?.AcknowledgedAt);
+        var acknowledgedAt = AcknowledgedAt(source);
         var permission = PermissionPolicy.Action(source.State, "acknowledge") || PermissionPolicy.Action(source.State, "snooze") || PermissionPolicy.Action(source.State, "close")
             ? "Runtime_ChipActionsReady"
             : PermissionPolicy.Action(source.State, "note") ? "Runtime_ChipActionsNoteOnly" : "Runtime_ChipActionsDisabled";
@@ -70,8 +70,8 @@ public static class AlertDetailText
             L.F("Runtime_ChipMonitor", OrNotReported(alert.MonitorName)),
             L.F("Runtime_ChipOwner", alert.OwnerText),
             !alert.IsAcknowledged ? L.T("Runtime_ChipAckNone")
-                : acknowledgedAt.Length == 0 ? L.F("Runtime_ChipAck", AcknowledgedBy(source))
-                : L.F("Runtime_ChipAckAt", AcknowledgedBy(source), Time(acknowledgedAt)),
+                : acknowledgedAt.Length == 0 ? L.F("Runtime_ChipAck", OrNotReported(alert.AcknowledgedBy))
+                : L.F("Runtime_ChipAckAt", OrNotReported(alert.AcknowledgedBy), Time(acknowledgedAt)),
             alert.IsSnoozed ? L.F("Runtime_SnoozedUntilValue", Time(SnoozedUntil(source))) : L.T("Runtime_ChipSnoozeOff"),
             L.T(permission)
         ];
@@ -116,14 +116,14 @@ public static class AlertDetailText
         };
         if (alert.IsAcknowledged)
         {
-            lines.Add(Line("Detail_AckBy", AcknowledgedBy(source)));
-            lines.Add(Line("Detail_AckAt", Time(WebLinkHelper.FirstNonEmpty(source.AcknowledgedAtTop, state?.AcknowledgedAt))));
+            lines.Add(Line("Detail_AckBy", alert.AcknowledgedBy));
+            lines.Add(Line("Detail_AckAt", Time(AcknowledgedAt(source))));
             lines.Add(Line("Detail_AckNote", WebLinkHelper.FirstNonEmpty(source.AcknowledgedNoteTop, state?.AcknowledgedNote)));
         }
 
         if (alert.IsSnoozed)
         {
-            lines.Add(Line("Detail_SnoozedBy", WebLinkHelper.FirstNonEmpty(source.SnoozedByNameTop, source.SilencedByNameTop, source.Incident?.SnoozedByName, source.Incident?.SilencedByName)));
+            lines.Add(Line("Detail_SnoozedBy", alert.SnoozedBy));
             lines.Add(Line("Detail_SnoozedAt", Time(WebLinkHelper.FirstNonEmpty(source.SnoozedAtTop, source.SilencedAtTop, source.Incident?.SnoozedAt, source.Incident?.SilencedAt))));
             lines.Add(Line("Detail_SnoozeReason", WebLinkHelper.FirstNonEmpty(source.SilencedReason, source.Incident?.SilencedReason)));
         }
@@ -173,10 +173,10 @@ public static class AlertDetailText
         lines.Add(L.F("Runtime_CopiedOwner", alert.OwnerText));
         if (alert.IsAcknowledged)
         {
-            var at = WebLinkHelper.FirstNonEmpty(source.AcknowledgedAtTop, source.State?.AcknowledgedAt);
+            var at = AcknowledgedAt(source);
             lines.Add(at.Length == 0
-                ? L.F("Runtime_CopiedAcknowledgedBy", AcknowledgedBy(source))
-                : L.F("Runtime_CopiedAcknowledgedByAt", AcknowledgedBy(source), Time(at)));
+                ? L.F("Runtime_CopiedAcknowledgedBy", OrNotReported(alert.AcknowledgedBy))
+                : L.F("Runtime_CopiedAcknowledgedByAt", OrNotReported(alert.AcknowledgedBy), Time(at)));
         }
 
         if (!string.IsNullOrWhiteSpace(source.LatestNote?.Note))
@@ -216,14 +216,13 @@ public static class AlertDetailText
             Evidence(monitor));
     }
 
-    private static string AcknowledgedBy(AlertEventDto alert)
-        => OrNotReported(WebLinkHelper.FirstNonEmpty(alert.AcknowledgedByNameTop, alert.State?.AcknowledgedByName, alert.AcknowledgedByEmailTop, alert.State?.AcknowledgedByEmail));
+    private static string AcknowledgedAt(AlertEventDto alert) => WebLinkHelper.FirstNonEmpty(alert.AcknowledgedAtTop, alert.State?.AcknowledgedAt);
 
     private static string SnoozedUntil(AlertEventDto alert) => WebLinkHelper.FirstNonEmpty(alert.SilencedUntil, alert.Incident?.SilencedUntil);
 
     private static string Time(string? value) => TimeDisplay.FormatTimestamp(value, L.T("Model_NotReported"));
 
-    private static string OrNotReported(string? value) => string.IsNullOrWhiteSpace(value) ? L.T("Model_NotReported") : value.Trim();
+    private static string OrNotReported(string? value) => LocalizationService.Instance.TranslateServerOrLocal(value, "Model_NotReported");
 
     private static string Line(string labelKey, string? value) => L.T(labelKey) + ": " + OrNotReported(value);
 }

@@ -89,15 +89,25 @@ public sealed class AlertEventView
         : Source.Monitor is { Id: > 0 } monitor ? L.F("Model_MonitorNumber", monitor.Id)
         : "";
 
-    public string OwnerText => WebLinkHelper.FirstNonEmpty(
+    public string OwnerText => LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(
         Source.OwnerName, Source.MonitorOwnerName, Source.Monitor?.OwnerName,
-        Source.OwnerEmail, Source.MonitorOwnerEmail, Source.Monitor?.OwnerEmail) is { Length: > 0 } owner ? owner : L.T("Model_UnknownOwner");
+        Source.OwnerEmail, Source.MonitorOwnerEmail, Source.Monitor?.OwnerEmail), "Model_UnknownOwner");
+
+    /// <summary>
+    /// Who acknowledged it and who snoozed it, by name else email, from whichever source has it;
+    /// blank when not reported.
+    /// </summary>
+    public string AcknowledgedBy => WebLinkHelper.FirstNonEmpty(
+        Source.AcknowledgedByNameTop, Source.State?.AcknowledgedByName, Source.AcknowledgedByEmailTop, Source.State?.AcknowledgedByEmail);
+
+    public string SnoozedBy => WebLinkHelper.FirstNonEmpty(
+        Source.SnoozedByNameTop, Source.SilencedByNameTop, Source.Incident?.SnoozedByName, Source.Incident?.SilencedByName,
+        Source.SnoozedByEmailTop, Source.SilencedByEmailTop, Source.Incident?.SnoozedByEmail, Source.Incident?.SilencedByEmail);
 
     public string TimeText => TimeDisplay.FormatTimestamp(RawTime, "");
 
     /// <summary>
-    /// "Acknowledged by …" and/or "Snoozed by …", taking each name from whichever source has it;
-    /// blank when neither applies.
+    /// "Acknowledged by …" and/or "Snoozed by …"; blank when neither applies.
     /// </summary>
     public string StateText
     {
@@ -106,14 +116,12 @@ public sealed class AlertEventView
             var parts = new List<string>();
             if (IsAcknowledged)
             {
-                parts.Add(L.F("Model_AcknowledgedBy", Who(Source.AcknowledgedByNameTop, Source.State?.AcknowledgedByName, Source.AcknowledgedByEmailTop, Source.State?.AcknowledgedByEmail)));
+                parts.Add(L.F("Model_AcknowledgedBy", Who(AcknowledgedBy)));
             }
 
             if (IsSnoozed)
             {
-                parts.Add(L.F("Model_SnoozedBy", Who(
-                    Source.SnoozedByNameTop, Source.SilencedByNameTop, Source.Incident?.SnoozedByName, Source.Incident?.SilencedByName,
-                    Source.SnoozedByEmailTop, Source.SilencedByEmailTop, Source.Incident?.SnoozedByEmail, Source.Incident?.SilencedByEmail)));
+                parts.Add(L.F("Model_SnoozedBy", Who(SnoozedBy)));
             }
 
             return string.Join(" · ", parts);
@@ -153,5 +161,5 @@ public sealed class AlertEventView
     private string? RawTime => WebLinkHelper.FirstNonEmpty(Source.EventTime, Source.CreatedAt, Source.OpenedAt, Source.Incident?.OpenedAt);
 
     private static string Who(params string?[] candidates)
-        => WebLinkHelper.FirstNonEmpty(candidates) is { Length: > 0 } who ? who : L.T("Model_UnknownUser");
+        => LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(candidates), "Model_UnknownUser");
 }

@@ -103,8 +103,8 @@ public sealed class CompanionApiClient
             + (organisationId is long id ? "&org_id=" + id.ToString(CultureInfo.InvariantCulture) : "");
 
     /// <summary>
-    /// With throwOnError false, a refusal that carries a JSON body is read into T like a success,
-    /// so its ok and message reach the caller.
+    /// With throwOnError false, a refusal whose JSON body carries a message is read into T like a
+    /// success, so its ok and message reach the caller.
     /// </summary>
     private async Task<T> SendAsync<T>(HttpMethod method, string path, object? body, bool throwOnError, CancellationToken ct)
     {
@@ -120,7 +120,7 @@ public sealed class CompanionApiClient
 
         using var response = await _http.SendAsync(request, ct);
         var text = await response.Content.ReadAsStringAsync(ct);
-        if (!response.IsSuccessStatusCode && (throwOnError || string.IsNullOrWhiteSpace(text)))
+        if (!response.IsSuccessStatusCode && (throwOnError || ReadMessage(text) is null))
         {
             throw new CompanionApiException(ReadMessage(text) ?? $"{(int)response.StatusCode} {response.ReasonPhrase}", (int)response.StatusCode);
         }

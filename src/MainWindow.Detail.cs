@@ -375,14 +375,7 @@ public partial class MainWindow
             ShowActionStatus(outcome, ok ? SuccessColour : FailureColour);
         }
 
-        try
-        {
-            await RefreshCompanionOverviewAsync(_sessionCts?.Token ?? CancellationToken.None);
-        }
-        catch (OperationCanceledException)
-        {
-        }
-
+        await RefreshOverviewNowAsync();
         return ok;
     }
 

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Media;
-using System.Net.Http;
 using System.Reflection;
 using System.Security;
 using System.Windows;
@@ -312,7 +311,7 @@ public partial class MainWindow
         {
             _teamMessage = await _api.TeamMessageAsync(ct);
         }
-        catch (Exception ex) when (ex is CompanionApiException or HttpRequestException or TaskCanceledException)
+        catch (Exception ex) when (IsServiceCallFailure(ex))
         {
             Log($"Team message not loaded. error={ex.Message}");
             return;

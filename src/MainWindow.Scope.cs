@@ -99,10 +99,8 @@ public partial class MainWindow
         }
 
         var organisationRows = ConnectionOrganisationRow.Build(scope);
-        var organisation = WebLinkHelper.FirstNonEmpty(user?.OrganisationName, organisationRows.FirstOrDefault()?.Name) is { Length: > 0 } name
-            ? name
-            : L.T("Common_NoOrgReturned");
-        var userText = L.F("Scope_UserLine", WebLinkHelper.FirstNonEmpty(user?.Name, user?.Email) is { Length: > 0 } who ? who : L.T("Common_UnknownUser"));
+        var organisation = LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(user?.OrganisationName, organisationRows.FirstOrDefault()?.Name), "Common_NoOrgReturned");
+        var userText = L.F("Scope_UserLine", LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(user?.Name, user?.Email), "Common_UnknownUser"));
         var orgText = L.F("Tpl_Organisation", organisation);
         var role = ScopeRoleLabel();
         var roleText = L.F("Runtime_RoleLine", role);
@@ -193,17 +191,9 @@ public partial class MainWindow
 
         // Incidents that the old view left out are not new.
         ResetSoundBaselines();
-        if (_sessionCts is null)
+        if (_sessionCts is not null)
         {
-            return;
-        }
-
-        try
-        {
-            await RefreshCompanionOverviewAsync(_sessionCts?.Token ?? CancellationToken.None);
-        }
-        catch (OperationCanceledException)
-        {
+            await RefreshOverviewNowAsync();
         }
     }
 
@@ -224,12 +214,10 @@ public partial class MainWindow
     /// <summary>
     /// Applies the owner filters to the monitor and agent lists, refills both owner boxes from the
     /// owners present (an owner who is gone falls back to all owners) and sets the status, hint
-    /// and empty-state texts.
+    /// and empty-state texts; UpdateScopeModeUi sets the scope lines.
     /// </summary>
     private void ApplyInventoryScopeFilters()
     {
-        var scopeText = L.F("Tpl_Scope", ScopeViewName());
-
         var monitors = ApplyOwnerFilter(_monitors, row => ScopeView.OwnerKey(row.Source.UserId, row.Source.OwnerName, row.Source.OwnerEmail),
             row => row.OwnerText, MonitorOwnerFilterBox, _monitorOwnerFilter);
         _monitorOwnerFilter = monitors.Key;
@@ -239,7 +227,6 @@ public partial class MainWindow
         MonitorsEmptyPanel.Visibility = monitors.Shown == 0 ? Visibility.Visible : Visibility.Collapsed;
         MonitorsEmptyTitleText.Text = L.T("Dyn_098");
         MonitorsEmptyDetailText.Text = L.T("Scope_MonitorsEmptyDetail");
-        MonitorsEmptyScopeText.Text = scopeText;
 
         var agents = ApplyOwnerFilter(_agents, row => ScopeView.OwnerKey(row.Source.UserId, row.Source.OwnerName, row.Source.OwnerEmail),
             row => row.OwnerText, AgentOwnerFilterBox, _agentOwnerFilter);
@@ -250,7 +237,6 @@ public partial class MainWindow
         AgentsEmptyPanel.Visibility = agents.Shown == 0 ? Visibility.Visible : Visibility.Collapsed;
         AgentsEmptyTitleText.Text = L.T("Dyn_099");
         AgentsEmptyDetailText.Text = L.T("Scope_AgentsEmptyDetail");
-        AgentsEmptyScopeText.Text = scopeText;
     }
 
     /// <summary>

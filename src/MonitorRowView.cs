@@ -43,7 +43,12 @@ public sealed class MonitorRowView
 
     public string Name => string.IsNullOrWhiteSpace(Source.Name) ? L.F("Model_MonitorNumber", Source.Id) : Source.Name.Trim();
 
-    public string Pill => Status switch
+    public string Pill => StatusName(Status);
+
+    /// <summary>
+    /// The shown name of a normalised status (OK, WARN, CRIT, DISABLED; anything else is unknown).
+    /// </summary>
+    public static string StatusName(string status) => status switch
     {
         "OK" => L.T("Model_StatusOk"),
         "WARN" => L.T("Model_StatusWarning"),
@@ -63,7 +68,7 @@ public sealed class MonitorRowView
         ActiveAlert?.Summary,
         Source.Target).ReplaceLineEndings(" ");
 
-    public string OwnerText => WebLinkHelper.FirstNonEmpty(Source.OwnerName, Source.OwnerEmail) is { Length: > 0 } owner ? owner : L.T("Model_UnknownOwner");
+    public string OwnerText => LocalizationService.Instance.TranslateServerOrLocal(WebLinkHelper.FirstNonEmpty(Source.OwnerName, Source.OwnerEmail), "Model_UnknownOwner");
 
     public string StatusColour => Status switch
     {
@@ -131,13 +136,7 @@ public sealed class MonitorRowView
     public static int FindOwnerBadgePaletteIndex(MonitorDto monitor, Dictionary<string, int> indexes)
         => indexes.TryGetValue(OwnerKey(monitor), out var index) ? index : 0;
 
-    /// <summary>
-    /// The owner's user id, else email, else name; blank when none is known.
-    /// </summary>
-    private static string OwnerKey(MonitorDto monitor)
-        => monitor.UserId is long id ? $"id:{id}"
-            : !string.IsNullOrWhiteSpace(monitor.OwnerEmail) ? "email:" + monitor.OwnerEmail.Trim().ToLowerInvariant()
-            : "name:" + WebLinkHelper.FirstNonEmpty(monitor.OwnerName);
+    private static string OwnerKey(MonitorDto monitor) => ScopeView.OwnerKey(monitor.UserId, monitor.OwnerName, monitor.OwnerEmail);
 
     private static string NormaliseStatus(MonitorDto monitor)
     {
