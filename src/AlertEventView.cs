@@ -1,5 +1,3 @@
-using System.Globalization;
-
 namespace ZendaTec;
 
 /// <summary>
@@ -13,7 +11,7 @@ public sealed class AlertEventView
         Source = source;
         var ownerId = source.OwnerUserId ?? source.MonitorOwnerUserId ?? source.MonitorUserId ?? source.Monitor?.UserId;
         IsOwnedBySignedInUser = signedInUserId is not null && ownerId == signedInUserId;
-        EventTime = DateTimeOffset.TryParse(RawTime, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed) ? parsed : null;
+        EventTime = TimeDisplay.Parse(RawTime);
     }
 
     public AlertEventDto Source { get; }

@@ -325,12 +325,14 @@ public partial class MainWindow
         }
     }
 
+    private int SelectedSnoozeMinutes => SelectedTag(SnoozeMinutesBox) as int? ?? SnoozeMinuteOptions[1];
+
     private void SnoozeMinutesBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        => SnoozeButton.Content = L.F("Runtime_SnoozeForMinutes", SelectedTag(SnoozeMinutesBox) as int? ?? SnoozeMinuteOptions[1]);
+        => SnoozeButton.Content = L.F("Runtime_SnoozeForMinutes", SelectedSnoozeMinutes);
 
     private async void SnoozeButton_Click(object sender, RoutedEventArgs e)
     {
-        var minutes = SelectedTag(SnoozeMinutesBox) as int? ?? SnoozeMinuteOptions[1];
+        var minutes = SelectedSnoozeMinutes;
         await RunAlertActionAsync(L.F("Action_SendingSnooze", minutes), (id, ct) => _api.SnoozeAsync(id, minutes, ct), L.T("Action_Snoozed"));
     }
 
@@ -483,7 +485,7 @@ public partial class MainWindow
         LabelOptions(ActivityFilterBox, ActivityFilterOptions.Select(option => ((object?)option.Value, L.T(option.Key))));
         LabelOptions(EventHistoryFilterBox, HistoryFilterOptions.Select(option => ((object?)option.Window, L.T(option.Key))));
         LabelOptions(SnoozeMinutesBox, SnoozeMinuteOptions.Select(minutes => ((object?)minutes, L.F("Tpl_Minutes", minutes))));
-        SnoozeButton.Content = L.F("Runtime_SnoozeForMinutes", SelectedTag(SnoozeMinutesBox) as int? ?? SnoozeMinuteOptions[1]);
+        SnoozeButton.Content = L.F("Runtime_SnoozeForMinutes", SelectedSnoozeMinutes);
     }
 
     private static void LabelOptions(ComboBox box, IEnumerable<(object? Value, string Label)> options)

@@ -21,8 +21,12 @@ public static class TimeDisplay
             return missingText;
         }
 
-        return DateTimeOffset.TryParse(value.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed)
-            ? parsed.ToLocalTime().ToString("g", CultureInfo.CurrentCulture)
-            : value;
+        return Parse(value) is { } parsed ? parsed.ToLocalTime().ToString("g", CultureInfo.CurrentCulture) : value;
     }
+
+    /// <summary>
+    /// An ISO-8601 timestamp, UTC when it names no offset; null when blank or not a timestamp.
+    /// </summary>
+    public static DateTimeOffset? Parse(string? value)
+        => DateTimeOffset.TryParse(value?.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var parsed) ? parsed : null;
 }
