@@ -183,7 +183,8 @@ internal sealed class Service
     }
 
     /// <summary>
-    /// The *_url values of the seed are paths on this stand-in, answered with its own address.
+    /// The download paths of the seed are on this stand-in, answered with its own address; the
+    /// client reads required_message only when the update is required.
     /// </summary>
     public IResult AppUpdate(string? platform, string? currentVersion, string baseUrl)
     {
@@ -192,25 +193,14 @@ internal sealed class Service
             return Fail(404, $"There is no release for platform '{platform}'.");
         }
 
-        foreach (var key in update.Select(p => p.Key).Where(k => k.EndsWith("_url", StringComparison.Ordinal)).ToList())
+        foreach (var key in new[] { "download_url", "installer_url" })
         {
             update[key] = baseUrl + (string?)update[key];
         }
 
         var current = ParseVersion(currentVersion);
-        var available = current < ParseVersion((string?)update["latest_version"]);
-        var required = current < ParseVersion((string?)update["minimum_supported_version"]);
-        if (!required)
-        {
-            update.Remove("required_message");
-        }
-
-        update["platform"] = platform;
-        update["current_version"] = currentVersion;
-        update["status"] = required ? "update_required" : available ? "update_available" : "up_to_date";
-        update["is_update_available"] = available;
-        update["is_update_required"] = required;
-        update["checked_at"] = Iso(Now);
+        update["is_update_available"] = current < ParseVersion((string?)update["latest_version"]);
+        update["is_update_required"] = current < ParseVersion((string?)update["minimum_supported_version"]);
         return Json(update);
     }
 
@@ -358,7 +348,6 @@ internal sealed class Service
         name = user.Name,
         email = user.Email,
         role = user.Role,
-        is_superadmin = false,
         organisation_name = OrgOf(user.OrgIds[0]).Name
     };
 
@@ -367,32 +356,22 @@ internal sealed class Service
         var visible = Visible(user);
         return new
         {
-            is_superadmin = false,
-            organisation_ids = visible,
-            organisations = visible.Select(id => OrgJson(id, visible)),
+            organisations = visible.Select(OrgOf).Select(org => new
+            {
+                id = org.Id,
+                name = org.Name,
+                is_child_organisation = org.ParentId is not null,
+                visible_parent_ids = Ancestors(org.Id).Where(visible.Contains)
+            }),
             can_use_admin_scope_controls = user.IsAdmin,
             can_use_owner_scope_filter = user.IsAdmin,
             can_use_organisation_scope_filter = user.IsAdmin && visible.Count > 1
         };
     }
 
-    private object OrgJson(long id, List<long> visible)
-    {
-        var org = OrgOf(id);
-        return new
-        {
-            id,
-            name = org.Name,
-            slug = org.Slug,
-            timezone = org.Timezone,
-            is_child_organisation = org.ParentId is not null,
-            visible_parent_ids = Ancestors(id).Where(visible.Contains)
-        };
-    }
-
     /// <summary>
-    /// Plan limits are account-wide: the buckets are the plans of the root organisations in scope
-    /// (view=mine does not narrow them); plain users get available:false.
+    /// Plan limits are account-wide: the bucket is the plan of the root organisation in scope
+    /// (view=mine does not narrow it); plain users get available:false.
     /// </summary>
     private object Limits(User user, List<long> orgs)
     {
@@ -401,39 +380,14 @@ internal sealed class Service
             return new { available = false, checked_at = Iso(Now) };
         }
 
-        var plans = _seed.Plans.Where(p => orgs.Any(o => Root(o) == p.RootOrgId)).ToList();
-        return new
+        var plan = _seed.Plans.First(p => p.RootOrgId == Root(orgs[0]));
+        var tree = Tree(plan.RootOrgId);
+        var used = Usage(tree);
+        var items = LimitKinds.ToDictionary(k => k.Key, k =>
         {
-            available = true,
-            checked_at = Iso(Now),
-            summary = LimitItems(plans),
-            buckets = plans.Select(p => new
-            {
-                root_org_id = p.RootOrgId,
-                root_org_name = OrgOf(p.RootOrgId).Name,
-                plan_label = p.Label,
-                plan_status = p.Status,
-                organisation_count = Tree(p.RootOrgId).Count,
-                items = LimitItems([p])
-            }),
-            orgs = orgs.Select(id => new
-            {
-                org_id = id,
-                org_name = OrgOf(id).Name,
-                usage = Usage([id], _seed.Organisations.Count(o => o.ParentId == id))
-            })
-        };
-    }
-
-    private Dictionary<string, object> LimitItems(List<Plan> plans)
-    {
-        var orgs = plans.SelectMany(p => Tree(p.RootOrgId)).ToList();
-        var used = Usage(orgs, orgs.Count - plans.Count);
-        return LimitKinds.ToDictionary(k => k.Key, k =>
-        {
-            int? max = plans.Any(p => p.Max.GetValueOrDefault(k.Key) is null) ? null : plans.Sum(p => p.Max[k.Key]);
+            var max = plan.Max.GetValueOrDefault(k.Key);
             var percent = max > 0 ? Math.Clamp((int)Math.Round(used[k.Key] * 100.0 / max.Value), 0, 100) : 0;
-            return (object)new
+            return new
             {
                 key = k.Key,
                 label = k.Label,
@@ -445,17 +399,37 @@ internal sealed class Service
                 percent_left = 100 - percent
             };
         });
+        return new
+        {
+            available = true,
+            checked_at = Iso(Now),
+            summary = items,
+            buckets = new[]
+            {
+                new
+                {
+                    root_org_id = plan.RootOrgId,
+                    root_org_name = OrgOf(plan.RootOrgId).Name,
+                    plan_label = plan.Label,
+                    plan_status = plan.Status,
+                    organisation_count = tree.Count,
+                    items
+                }
+            },
+            orgs = orgs.Select(id => new { org_id = id, org_name = OrgOf(id).Name, usage = Usage([id]) })
+        };
     }
 
     /// <summary>
-    /// Revoked agents do not count against a plan.
+    /// Revoked agents do not count against a plan; child organisations are those whose parent is
+    /// among the given ones.
     /// </summary>
-    private Dictionary<string, int> Usage(List<long> orgs, int childOrgs) => new()
+    private Dictionary<string, int> Usage(List<long> orgs) => new()
     {
         ["monitors"] = _seed.Monitors.Count(m => orgs.Contains(Id(m, "org_id"))),
         ["agents"] = _seed.Agents.Count(a => orgs.Contains(Id(a, "org_id")) && !Revoked(a)),
         ["users"] = _seed.Users.Count(u => u.OrgIds.Any(orgs.Contains)),
-        ["child_orgs"] = childOrgs
+        ["child_orgs"] = _seed.Organisations.Count(o => o.ParentId is long parent && orgs.Contains(parent))
     };
 
     /// <summary>
@@ -497,15 +471,11 @@ internal sealed class Service
         var agent = (JsonObject)source.DeepClone();
         var owner = UserOf(Id(agent, "user_id"));
         var seconds = (int)agent["seconds_since_seen"]!;
-        var attached = _seed.Monitors.Where(m => (long?)m["agent_id"] == Id(agent)).ToList();
         agent["organisation_name"] = OrgOf(Id(agent, "org_id")).Name;
         agent["owner_name"] = owner.Name;
         agent["owner_email"] = owner.Email;
         agent["last_seen_at"] = Iso(Now.AddSeconds(-seconds));
         agent["state"] = seconds <= 120 ? "online" : seconds <= 900 ? "stale" : "offline";
-        agent["monitor_count"] = attached.Count;
-        agent["critical_monitor_count"] = attached.Count(m => (string?)m["status"] == "CRIT");
-        agent["warning_monitor_count"] = attached.Count(m => (string?)m["status"] == "WARN");
         agent["links"] = new JsonObject { ["web_path"] = $"/agents/{Id(agent)}" };
         return agent;
     }
@@ -513,7 +483,6 @@ internal sealed class Service
     private JsonObject AlertJson(Incident incident, User user, bool whole)
     {
         var monitor = MonitorJson(MonitorOf(incident), whole);
-        var owner = UserOf(Id(monitor, "user_id"));
         var actions = Actions(incident, user, out var canControl);
         var open = incident.ClosedAt is null;
         var (ack, snooze, note) = (incident.Acknowledged, incident.Snoozed, incident.Note);
@@ -522,16 +491,8 @@ internal sealed class Service
             incident_id = incident.Id,
             severity = incident.Severity,
             summary = incident.Summary,
-            status = open ? "open" : "closed",
-            opened_at = Iso(incident.OpenedAt),
-            closed_at = Iso(incident.ClosedAt),
             event_time = Iso(incident.EventTime),
-            trigger_count = incident.TriggerCount,
-            owner_user_id = owner.Id,
-            owner_name = owner.Name,
-            owner_email = owner.Email,
             detail_url = $"/incidents/{incident.Id}",
-            organisation = OrgJson(Id(monitor, "org_id"), Visible(user)),
             monitor,
             rule = incident.Rule,
             latest_result = whole ? monitor["latest_result"] : null,
@@ -573,15 +534,9 @@ internal sealed class Service
     private JsonObject EventJson(FeedEvent e, User user)
     {
         var json = AlertJson(e.Incident, user, false);
-        var isAction = e.Kind is not ("trigger" or "recovery");
-        json["event_id"] = e.Id;
-        json["unique_key"] = $"event-{e.Id}";
-        json["event_type"] = isAction ? "action" : e.Kind;
-        json["event_kind"] = e.Kind;
         json["is_trigger"] = e.Kind == "trigger";
         json["is_recovery"] = e.Kind == "recovery";
-        json["should_notify"] = e.Kind == "trigger";
-        json["action"] = isAction ? e.Kind : null;
+        json["action"] = e.Kind is "trigger" or "recovery" ? null : e.Kind;
         json["user_name"] = e.By?.Name;
         json["user_email"] = e.By?.Email;
         json["message"] = e.Note;
@@ -600,7 +555,7 @@ internal sealed record Seed(
     List<Org> Organisations, List<User> Users, List<JsonObject> Monitors, List<JsonObject> Agents, List<Incident> Incidents,
     List<Plan> Plans, List<TeamMessage> TeamMessages, JsonObject AppUpdate, JsonObject Theme);
 
-internal sealed record Org(long Id, string Name, string? Slug, string? Timezone, long? ParentId);
+internal sealed record Org(long Id, string Name, long? ParentId);
 
 internal sealed record User(long Id, string Name, string Email, string Password, string Role, List<long> OrgIds)
 {
