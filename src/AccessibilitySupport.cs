@@ -33,7 +33,7 @@ public static class AccessibilitySupport{public static bool HighContrast=>Contra
 /// <summary>
 /// When ContrastOverride is set, it takes precedence over the system high-contrast setting.
 /// </summary>
-internal static bool? ContrastOverride;static readonly Dictionary<(Color Color,bool Ink),SolidColorBrush> Palette=new();
+internal static bool? ContrastOverride;static readonly Dictionary<(Color Color,bool Ink,double Opacity),SolidColorBrush> Palette=new();
 static readonly HashSet<Brush> ManagedBrushes=new();
 /// <summary>
 /// Weak keys keep hook lists from holding elements alive.
@@ -50,9 +50,9 @@ static readonly DependencyPropertyDescriptor TextDescriptor=DependencyPropertyDe
 /// <summary>
 /// Brushes already in ManagedBrushes are returned as they are, so adapted brushes never get adapted
 /// again. Non-solid and fully transparent brushes pass through unchanged. There is one shared brush
-/// per (colour, ink) pair, which UpdatePalette recolours in place.
+/// per (colour, ink, opacity) that keeps the source's opacity; UpdatePalette recolours it in place.
 /// </summary>
-static Brush Adapt(Brush brush,bool ink){if(ManagedBrushes.Contains(brush)||brush is not SolidColorBrush{Color.A:>0}source)return brush;var key=(source.Color,ink);if(!Palette.TryGetValue(key,out var adapted)){adapted=new SolidColorBrush(HighContrast?(ink?SystemColors.WindowTextColor:SystemColors.WindowColor):source.Color);Palette[key]=adapted;ManagedBrushes.Add(adapted);}return adapted;}
+static Brush Adapt(Brush brush,bool ink){if(ManagedBrushes.Contains(brush)||brush is not SolidColorBrush{Color.A:>0}source)return brush;var key=(source.Color,ink,source.Opacity);if(!Palette.TryGetValue(key,out var adapted)){adapted=new SolidColorBrush(HighContrast?(ink?SystemColors.WindowTextColor:SystemColors.WindowColor):source.Color){Opacity=source.Opacity};Palette[key]=adapted;ManagedBrushes.Add(adapted);}return adapted;}
 static void UpdatePalette(){foreach(var (key,brush)in Palette)brush.Color=HighContrast?(key.Ink?SystemColors.WindowTextColor:SystemColors.WindowColor):key.Color;}
 /// <summary>
 /// Each tracked property gets its own flags. "updating" stops our own SetCurrentValue from

@@ -1,6 +1,6 @@
 using System;
 
-namespace ZendaTec
+namespace ZendaTec.Dashboard
 {
     /// <summary>
     /// Keeps desktop screens aligned with the public app/dashboard URL.
