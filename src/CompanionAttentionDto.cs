@@ -723,14 +723,14 @@ namespace ZendaTec
             {
                 // A user name that is empty or whitespace counts as missing, so the actor name is
                 // used instead.
-                var n = !string.IsNullOrWhiteSpace(UserName) ? UserName.Trim() : (!string.IsNullOrWhiteSpace(ActorName) ? ActorName.Trim() : "");
-                var e = !string.IsNullOrWhiteSpace(UserEmail) ? UserEmail.Trim() : (!string.IsNullOrWhiteSpace(ActorEmail) ? ActorEmail.Trim() : "");
+                var name = !string.IsNullOrWhiteSpace(UserName) ? UserName.Trim() : (!string.IsNullOrWhiteSpace(ActorName) ? ActorName.Trim() : "");
+                var email = !string.IsNullOrWhiteSpace(UserEmail) ? UserEmail.Trim() : (!string.IsNullOrWhiteSpace(ActorEmail) ? ActorEmail.Trim() : "");
                 // With no name, the email becomes the label. It is only "someone" when both the
                 // name and the email are blank.
-                var w = string.IsNullOrWhiteSpace(n) ? (string.IsNullOrWhiteSpace(e) ? "someone" : e) : n;
-                if (!string.IsNullOrWhiteSpace(e) && !string.Equals(w, e, StringComparison.OrdinalIgnoreCase))
+                var label = string.IsNullOrWhiteSpace(name) ? (string.IsNullOrWhiteSpace(email) ? "someone" : email) : name;
+                if (!string.IsNullOrWhiteSpace(email) && !string.Equals(label, email, StringComparison.OrdinalIgnoreCase))
                 {
-                    w += " - " + e;
+                    label += " - " + email;
                 }
 
                 // The org is chosen in the opposite order to name and email: the actor org wins
@@ -738,7 +738,7 @@ namespace ZendaTec
                 var org = !string.IsNullOrWhiteSpace(ActorOrgName) ? ActorOrgName.Trim() : (!string.IsNullOrWhiteSpace(UserOrgName) ? UserOrgName.Trim() : "");
                 // The parentheses are added only when an org is present, so no empty "()" ever
                 // appears.
-                return string.IsNullOrWhiteSpace(org) ? w : (w + " (" + org + ")");
+                return string.IsNullOrWhiteSpace(org) ? label : (label + " (" + org + ")");
             }
         }
     }

@@ -47,14 +47,14 @@ public static class LogoCache
             return LoadIconFrame(appIconPath, 32);
         }
 
-        var taskbarIcon = LocalAssetPath("windows-app-icon-transparent-256x256.png");
-        if (File.Exists(taskbarIcon))
+        var taskbarIconPath = LocalAssetPath("windows-app-icon-transparent-256x256.png");
+        if (File.Exists(taskbarIconPath))
         {
-            return LoadBitmap(taskbarIcon, decodePixelWidth: 64);
+            return LoadBitmap(taskbarIconPath, decodePixelWidth: 64);
         }
 
-        var legacyTaskbarIcon = LocalAssetPath("zendatec-taskbar.png");
-        return File.Exists(legacyTaskbarIcon) ? LoadBitmap(legacyTaskbarIcon, decodePixelWidth: 64) : null;
+        var legacyTaskbarIconPath = LocalAssetPath("zendatec-taskbar.png");
+        return File.Exists(legacyTaskbarIconPath) ? LoadBitmap(legacyTaskbarIconPath, decodePixelWidth: 64) : null;
     }
 
     public static async Task<System.Drawing.Icon?> LoadTrayIconAsync()
@@ -71,16 +71,16 @@ public static class LogoCache
             return new System.Drawing.Icon(appIconPath, new System.Drawing.Size(32, 32));
         }
 
-        var trayIcon = LocalAssetPath("windows-taskbar-tray-icon-transparent-64x64.png");
-        if (File.Exists(trayIcon))
+        var trayIconPngPath = LocalAssetPath("windows-taskbar-tray-icon-transparent-64x64.png");
+        if (File.Exists(trayIconPngPath))
         {
-            return IconFromPng(trayIcon);
+            return IconFromPng(trayIconPngPath);
         }
 
-        var taskbarIcon = LocalAssetPath("zendatec-taskbar.png");
-        if (File.Exists(taskbarIcon))
+        var taskbarIconPath = LocalAssetPath("zendatec-taskbar.png");
+        if (File.Exists(taskbarIconPath))
         {
-            return IconFromPng(taskbarIcon);
+            return IconFromPng(taskbarIconPath);
         }
 
         await EnsureLogoAsync();

@@ -30,9 +30,9 @@ var agents = CurrentAgentRows();
 // Organisation and owned totals come from the unfiltered _monitors and _agents collections, not
 // the scope-filtered rows, and are passed only to UpdateScopeModeUi.
 var organisationMonitorTotal = _monitors.Count;
-var minePlusChildMonitorTotal = _monitors.Count(m => m.IsOwnedBySignedInUser);
+var myMonitorTotal = _monitors.Count(m => m.IsOwnedBySignedInUser);
 var organisationAgentTotal = _agents.Count;
-var minePlusChildAgentTotal = _agents.Count(a => a.IsOwnedBySignedInUser);
+var myAgentTotal = _agents.Count(a => a.IsOwnedBySignedInUser);
 var ownerOnlyAlertTotal = _activeAlerts.Count(a => a.IsOwnedBySignedInUser);
 var selectedScopeAlertTotal = _activeAlerts.Count(a => AlertMatchesScope(a));
 // The scope-filtered count of loaded alerts is preferred. When no alerts are loaded, the mine-only
@@ -143,9 +143,9 @@ OverviewRadarAlertsText.Text = displayedActiveTotal == 1 ? L.T("Dyn_100") : L.F(
 OverviewRadarMonitorsText.Text = monitorTotal == 1 ? L.T("Dyn_101") : L.F("Tpl_MonitorsVisible", monitorTotal);
 OverviewRadarAgentsText.Text = agentTotal == 1 ? L.T("Dyn_102") : L.F("Tpl_AgentsVisible", agentTotal);
 UpdateScopeModeUi(organisationMonitorTotal,
-                  minePlusChildMonitorTotal,
+                  myMonitorTotal,
                   organisationAgentTotal,
-                  minePlusChildAgentTotal,
+                  myAgentTotal,
                   activeCount,
                   ownerOnlyAlertTotal);
 UpdateAutoRefreshText();
@@ -223,12 +223,12 @@ catch
 
 private void UpdateHealthSnapshotGraphs(int monitorTotal, int ok, int monitorIssueCount, int agentTotal, int online, int agentIssueCount)
 {
-// The issue count is drawn as CRIT, not WARN, despite the variable name: the full overload
+// The issue count is drawn as CRIT, not WARN: the full overload
 // receives warn 0, crit = max(0, monitorIssueCount), unknown 0 and disabled 0. Negative counts are
 // clamped to zero before drawing.
-var monitorWarn = Math.Max(0, monitorIssueCount);
-var agentIssue = Math.Max(0, agentIssueCount);
-UpdateHealthSnapshotGraphs(monitorTotal, ok, 0, monitorWarn, 0, 0, agentTotal, online, 0, agentIssue);
+var monitorIssues = Math.Max(0, monitorIssueCount);
+var agentIssues = Math.Max(0, agentIssueCount);
+UpdateHealthSnapshotGraphs(monitorTotal, ok, 0, monitorIssues, 0, 0, agentTotal, online, 0, agentIssues);
 }
 
 private void UpdateHealthSnapshotGraphs(int monitorTotal, int ok, int warn, int crit, int unknown, int disabled, int agentTotal, int online, int stale, int offline)

@@ -35,7 +35,7 @@ public partial class MainWindow
         // Sources are copied first because the loop overwrites _monitors by index. New rows keep
         // the same positions.
         var sources = _monitors.Select(row => row.Source).ToList();
-        var paletteByJson = MonitorRowView.BuildOwnerBadgePaletteIndexes(sources);
+        var paletteIndexes = MonitorRowView.BuildOwnerBadgePaletteIndexes(sources);
         var activeAlertByMonitorId = BuildActiveAlertByMonitorId();
         // Agents with id 0 or less are dropped. GroupBy keeps the first of any duplicate ids, so
         // ToDictionary cannot throw on a repeated key.
@@ -57,11 +57,11 @@ public partial class MainWindow
             for (var index = 0; index < sources.Count; index++)
             {
                 var monitor = sources[index];
-                var palette = MonitorRowView.FindOwnerBadgePaletteIndex(monitor, paletteByJson);
+                var paletteIndex = MonitorRowView.FindOwnerBadgePaletteIndex(monitor, paletteIndexes);
                 activeAlertByMonitorId.TryGetValue(monitor.Id, out var activeAlert);
                 // A null AgentId looks up 0, which is never a key, so such monitors get no agent.
                 agentsById.TryGetValue(monitor.AgentId ?? 0, out var agent);
-                _monitors[index] = new MonitorRowView(monitor, _signedInUserId, _webAppBaseUrl, palette, activeAlert, agent);
+                _monitors[index] = new MonitorRowView(monitor, _signedInUserId, _webAppBaseUrl, paletteIndex, activeAlert, agent);
             }
 
             // Problem rows still hold the old row objects, so each is swapped for the rebuilt row
@@ -127,14 +127,14 @@ public partial class MainWindow
             var hasPrevious = _activeIncidentSoundFingerprints.TryGetValue(alert.IncidentId, out var previous);
             // Only an incident id missing from the last pass counts as new. A changed fingerprint
             // alone does not trigger a sound unless its first field has just become CRITICAL.
-            var isNewOrChanged = !hasPrevious;
+            var isNew = !hasPrevious;
             var escalatedToCritical = hasPrevious
                 && !StartsWithCriticalFingerprint(previous!)
                 && StartsWithCriticalFingerprint(fingerprint);
 
-            if (isProblem && (isNewOrChanged || escalatedToCritical))
+            if (isProblem && (isNew || escalatedToCritical))
             {
-                var reason = isNewOrChanged ? "new active incident" : "critical escalation";
+                var reason = isNew ? "new active incident" : "critical escalation";
                 // Lower ActiveSortRank wins. On a tie, the earlier candidate stays.
                 if (soundCandidate is null || ActiveSortRank(alert) < ActiveSortRank(soundCandidate))
                 {
@@ -405,7 +405,7 @@ public partial class MainWindow
     /// </summary>
     private async Task RefreshCompanionOverviewAsync(CancellationToken ct)
     {
-        var request = ++_quotaRequestId;
+        var request = ++_overviewRequestId;
         var sessionAtStart = _sessionCts;
         // Quota graphs are blanked up front so old limits never show during the refresh.
         _lastOverviewLimits = null;
@@ -416,7 +416,7 @@ public partial class MainWindow
         {
             var overview = await _api.OverviewAsync(SelectedScopeOrganisationId(), IsMineOnlyScopeView() ? "mine" : "all", ct);
             ct.ThrowIfCancellationRequested();
-            if (request != _quotaRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
+            if (request != _overviewRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
             {
                 return;
             }
@@ -446,7 +446,7 @@ public partial class MainWindow
             // are missing.
             await RefreshCompanionListsAsync(ct);
             ct.ThrowIfCancellationRequested();
-            if (request != _quotaRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
+            if (request != _overviewRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
             {
                 return;
             }
@@ -464,7 +464,7 @@ public partial class MainWindow
         {
             // Graphs are cleared only if this call is still current. The cancellation is rethrown
             // to the caller.
-            if (request == _quotaRequestId && ReferenceEquals(sessionAtStart, _sessionCts))
+            if (request == _overviewRequestId && ReferenceEquals(sessionAtStart, _sessionCts))
             {
                 UpdateAccountLimitsGraphs(null);
             }
@@ -473,7 +473,7 @@ public partial class MainWindow
         catch (Exception ex)
         {
             // Other failures are shown and logged, not rethrown. A stale call drops them silently.
-            if (request != _quotaRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
+            if (request != _overviewRequestId || !ReferenceEquals(sessionAtStart, _sessionCts))
             {
                 return;
             }
