@@ -28,7 +28,7 @@ message.TextChanged+=(_,_)=>confirm.IsEnabled=!string.IsNullOrWhiteSpace(message
 double scale=owner is MainWindow main?main.AccessibleContent.LayoutTransform.Value.M11:1;panel.LayoutTransform=new ScaleTransform(scale,scale);
 // Focus goes back to AckButton after the close finishes. Selecting index 0 last, once the handlers
 // are wired, fills the first preset and enables confirm.
-var content=new ScrollViewer{Content=panel,VerticalScrollBarVisibility=ScrollBarVisibility.Auto,HorizontalScrollBarVisibility=ScrollBarVisibility.Auto};Content=content;Closed+=(_,_)=>owner.Dispatcher.BeginInvoke(()=>{if(owner is MainWindow oldMain)oldMain.AckButton.Focus();});choices.SelectedIndex=0;}}
+Content=new ScrollViewer{Content=panel,VerticalScrollBarVisibility=ScrollBarVisibility.Auto,HorizontalScrollBarVisibility=ScrollBarVisibility.Auto};Closed+=(_,_)=>owner.Dispatcher.BeginInvoke(()=>{if(owner is MainWindow oldMain)oldMain.AckButton.Focus();});choices.SelectedIndex=0;}}
 public static class AccessibilitySupport{public static bool HighContrast=>ContrastOverride??SystemParameters.HighContrast;
 /// <summary>
 /// When ContrastOverride is set, it takes precedence over the system high-contrast setting.
@@ -88,4 +88,4 @@ static void Changed(object? sender,EventArgs e){if(sender is TextBlock text&&tex
 /// The first value that is a row type gives the name. A non-empty parameter is a format key that
 /// wraps that name.
 /// </summary>
-public sealed class AccessibleItemNameConverter : System.Windows.Data.IMultiValueConverter{public object Convert(object[]values,Type targetType,object parameter,System.Globalization.CultureInfo culture){var row=values.FirstOrDefault(v=>v is MonitorRowView||v is AgentRowView||v is AlertEventView);string generated=row is MonitorRowView monitor?$"{monitor.Name}, {monitor.Pill}":row is AgentRowView agent?agent.Title:row is AlertEventView alert?L.F("A11y_IncidentName",alert.Summary,alert.IncidentId):"";return parameter is string command&&!string.IsNullOrWhiteSpace(command)?L.F(command,generated):generated;}public object[]ConvertBack(object value,Type[]targetTypes,object parameter,System.Globalization.CultureInfo culture)=>throw new NotSupportedException();}
+public sealed class AccessibleItemNameConverter : System.Windows.Data.IMultiValueConverter{public object Convert(object[]values,Type targetType,object parameter,System.Globalization.CultureInfo culture){var row=values.FirstOrDefault(v=>v is MonitorRowView||v is AgentRowView||v is AlertEventView);string generated=row is MonitorRowView monitor?$"{monitor.Name}, {monitor.Pill}":row is AgentRowView agent?agent.Title:row is AlertEventView alert?L.F("A11y_IncidentName",alert.Summary,alert.IncidentId):"";return parameter is string formatKey&&!string.IsNullOrWhiteSpace(formatKey)?L.F(formatKey,generated):generated;}public object[]ConvertBack(object value,Type[]targetTypes,object parameter,System.Globalization.CultureInfo culture)=>throw new NotSupportedException();}

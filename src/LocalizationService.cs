@@ -209,9 +209,8 @@ public sealed class LocalizationService : INotifyPropertyChanged
             return text ?? string.Empty;
         }
 
-        var original = text;
         // An exact catalogue match takes priority over any template.
-        if (LocalizationCatalog.TryGetKey(original, out var exactKey))
+        if (LocalizationCatalog.TryGetKey(text, out var exactKey))
         {
             return Get(exactKey);
         }
@@ -223,9 +222,9 @@ public sealed class LocalizationService : INotifyPropertyChanged
             // This stops text that is already translated from being re-matched against another
             // language's template with the same shape.
             if (string.Equals(pattern.SourceCode, CurrentCode, StringComparison.OrdinalIgnoreCase) &&
-                pattern.TryMatch(original, out _))
+                pattern.TryMatch(text, out _))
             {
-                return original;
+                return text;
             }
         }
 
@@ -235,7 +234,7 @@ public sealed class LocalizationService : INotifyPropertyChanged
             .Where(pattern => !string.Equals(pattern.SourceCode, CurrentCode, StringComparison.OrdinalIgnoreCase))
             .Select(pattern =>
             {
-                if (!pattern.TryMatch(original, out var values))
+                if (!pattern.TryMatch(text, out var values))
                 {
                     return null;
                 }
@@ -257,21 +256,21 @@ public sealed class LocalizationService : INotifyPropertyChanged
             catch (FormatException)
             {
                 // A malformed translated template falls back to the original text.
-                return original;
+                return text;
             }
         }
 
         // Lines are only split when no template matched the whole text. The result is kept only if
         // some line changed, and it is joined with Environment.NewLine whatever the line endings
         // were. Unchanged text falls through to the heading check.
-        if (original.Contains('\n'))
+        if (text.Contains('\n'))
         {
-            var lines = original.Replace("\r\n", "\n", StringComparison.Ordinal)
+            var lines = text.Replace("\r\n", "\n", StringComparison.Ordinal)
                 .Split('\n')
                 .Select(TranslateDynamic)
                 .ToArray();
             var translated = string.Join(Environment.NewLine, lines);
-            if (!string.Equals(translated, original, StringComparison.Ordinal))
+            if (!string.Equals(translated, text, StringComparison.Ordinal))
             {
                 return translated;
             }
@@ -279,15 +278,15 @@ public sealed class LocalizationService : INotifyPropertyChanged
 
         // Text of the form "heading: value" keeps the value and translates a
         // known heading.
-        var colon = original.IndexOf(':');
+        var colon = text.IndexOf(':');
         // A leading colon or a colon at position 80 or later is not treated as a heading. The
         // colon and everything after it are kept unchanged.
-        if (colon > 0 && colon < 80 && LocalizationCatalog.TryGetKey(original[..colon].Trim(), out var headingKey))
+        if (colon > 0 && colon < 80 && LocalizationCatalog.TryGetKey(text[..colon].Trim(), out var headingKey))
         {
-            return Get(headingKey) + original[colon..];
+            return Get(headingKey) + text[colon..];
         }
 
-        return original;
+        return text;
     }
 
     /// <summary>

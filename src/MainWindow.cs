@@ -388,7 +388,7 @@ public partial class MainWindow
         // contract (including every organisation bucket) before rebuilding
         // quota panels.
         string renderKey = BuildAccountLimitsRenderKey(limits) +
-            JsonSerializer.Serialize(limits, (JsonSerializerOptions?)null);
+            JsonSerializer.Serialize(limits);
         // A null overview never short-circuits, so the unavailable state is always redrawn. The
         // key also carries the language code, so a language switch rebuilds the panels even when
         // the data is the same.
@@ -434,9 +434,6 @@ public partial class MainWindow
         // When bucket is null, RootOrgName is read as null and the fallback branch runs, so the
         // null-forgiving access only happens when bucket is set.
         string rootName = string.IsNullOrWhiteSpace(bucket?.RootOrgName) ? L.T("Common_Account") : bucket.RootOrgName!.Trim();
-        string planLabel = !string.IsNullOrWhiteSpace(bucket?.PlanLabel)
-            ? L.D(bucket.PlanLabel!.Trim())
-            : L.T("Dyn_118");
 
         LimitsGraphTitle.Text = bucket is null ? L.T("Quota_AllPlans") : L.F("Runtime_AccountLimitsTitle", rootName);
         LimitsGraphSubtitle.Text = L.T("Quota_Scope") + "\n" +
