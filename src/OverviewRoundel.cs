@@ -9,9 +9,9 @@ internal static class OverviewRoundel
     {
         var colors = locale switch
         {
-            "fr_FR" => new[] { "#ED2939", "#FFFFFF", "#002395" },
-            "es_ES" => new[] { "#C60B1E", "#FFC400", "#C60B1E" },
-            "de_DE" => new[] { "#FFCE00", "#DD0000", "#000000" },
+            LocalizationService.FrenchFrance => new[] { "#ED2939", "#FFFFFF", "#002395" },
+            LocalizationService.SpanishSpain => new[] { "#C60B1E", "#FFC400", "#C60B1E" },
+            LocalizationService.GermanGermany => new[] { "#FFCE00", "#DD0000", "#000000" },
             _ => new[] { "#1D4ED8", "#FFFFFF", "#DC2626" }
         };
         var radii = new[] { 128.0, 85.0, 43.0 };
